@@ -1,0 +1,31 @@
+/*
+ * Runs in edit mode as well as play mode. AnchorTransform finds the object tagged anchorTag on
+ * first use and caches its transform, searching again on each read while none is found.
+ */
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class AnchorToOtherObject : MonoBehaviour
+{
+	public bool individualRotation;
+
+	public string anchorTag = string.Empty;
+
+	private Transform anchorTransform;
+
+	private Transform AnchorTransform
+	{
+		get
+		{
+			if (anchorTransform == null)
+			{
+				GameObject gameObject = GameObject.FindWithTag(anchorTag);
+				if (gameObject != null)
+				{
+					anchorTransform = gameObject.transform;
+				}
+			}
+			return anchorTransform;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using ParkingGame.Cameras;
+using ParkingGame;
+
+public class CameraNumeric : MonoBehaviour
+{
+
+}
