@@ -18,6 +18,7 @@ public class DownTimer : Obstacle
 
     void Awake()
     {
+        base.Awake();
         originalScoringMode = GameConfigDataManager.Instance.Config.ScoringMode;
         originalTimeFlow = GameConfigDataManager.Instance.Config.TimeSettings.TimeFlow;
         originalTimeOutBehaviour = GameConfigDataManager.Instance.Config.TimeSettings.TimeoutBehaviour;

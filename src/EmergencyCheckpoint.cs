@@ -10,10 +10,8 @@
 using UnityEngine;
 using System.Collections;
 using ParkingGame.Gameplay;
-using ParkingGame.Management;
 using ParkingGame.Waypoints;
 using ParkingGame.Cameras;
-using ParkingGame.Management.CharacterProgress;
 using System;
 
 public class EmergencyCheckpoint : Waypoint

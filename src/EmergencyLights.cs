@@ -107,7 +107,7 @@ public class EmergencyLights : MonoBehaviour
 		for (int i = 0; i < lensFlares.Length; i++) {
 			var brightness = emergencyLightsSwitch ? GetBrightnessValue(i,lightsMode,lensFlares.Length) : 0.0f;
             bool fading = true;
-			lensFlares [i].brightness = cam.distance * brightness/cam.distanceMin;
+			lensFlares [i].brightness = cam.distanceMin * brightness/cam.distance;
 			var light = new EmergencyLight(lensFlares [i],brightness,fading);
 			lights.Add (light);
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ParkingGame.Utils;
 using ParkingGame;
 using ParkingGame.Levels;
 using ParkingGame.Vehicles;

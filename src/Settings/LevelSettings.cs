@@ -7,6 +7,7 @@
 using ParkingGame;
 using ParkingGame.GameConfiguration;
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Settings
@@ -25,6 +26,20 @@ namespace Settings
 		private GameDifficulty gameDifficulty;
 
 		private VehicleType vehicleType;
+
+		/// <summary>
+		/// The level's time in seconds; a negative value marks a level without a time limit.
+		/// </summary>
+		public float TargetTime { get; set; }
+
+		public bool IsStep { get; set; }
+
+		public Dictionary<LevelSettingsParameters, object> LevelParameters = new Dictionary<LevelSettingsParameters, object>();
+
+		/// <summary>
+		/// The step levels that follow this level, by step number from 1.
+		/// </summary>
+		public Dictionary<int, string> LevelSteps = new Dictionary<int, string>();
 
 		public GameplayType GameplayType
 		{
@@ -141,6 +156,10 @@ namespace Settings
 			vehicleType = levelSettings.vehicleType;
 			gameMode = levelSettings.gameMode;
 			gameDifficulty = levelSettings.gameDifficulty;
+			TargetTime = levelSettings.TargetTime;
+			IsStep = levelSettings.IsStep;
+			LevelParameters = levelSettings.LevelParameters;
+			LevelSteps = levelSettings.LevelSteps;
 		}
 
 		/// <summary>

@@ -15,17 +15,14 @@ using System;
 using ParkingGame;
 using ParkingGame.Levels;
 using ParkingGame.Scoring;
-using ParkingGame.Settings;
+using Settings;
 using ParkingGame.VehicleSettings;
 using ParkingGame.Cameras;
 using ParkingGame.Story;
-using ParkingGame.AI;
-using ParkingGame.Metrica;
 using System.Linq;
 using System.Collections.Generic;
 
 using IAP;
-using Ez.Facebook;
 using PluginAgents;
 
 namespace ParkingGame.Gameplay
@@ -700,14 +697,24 @@ namespace ParkingGame.Gameplay
 			if (string.IsNullOrEmpty(dataRequest.error))
 			{
 				LevelData levelData = Serializer.Deserialize<LevelData>(dataRequest.bytes);
-                downloadCallback.Invoke("Serialization error");
-                downloadCallback.Invoke(dataRequest.text);
 				if (levelData != null)
 				{
 					LevelDataManager.Instance.LoadLevel(levelData);
 					downloadCallback.Invoke(null);
 				}
-				CurrentLevelSettings = SetLevelSettings(levelData);
+				else
+				{
+					downloadCallback.Invoke("Serialization error");
+				}
+				// As after a normal load: fresh state, then the new level's finish monitor and vehicle.
+				ResetStateParams();
+				yield return StartCoroutine(Util.WaitForFrames(3));
+				FinishMonitor = FindObjectOfType(typeof(GameFinishMonitor)) as GameFinishMonitor;
+				if (FinishMonitor != null)
+				{
+					FinishMonitor.FinishGame += HandleFinishGame;
+				}
+				OnVehicleLoaded();
 
 				// Reuses the normal finishing path, so the start story and waiting for the player
 				// also apply to downloaded levels.
@@ -799,7 +806,7 @@ namespace ParkingGame.Gameplay
             if (isFirstStart)
             {
 	            yield return StartCoroutine(Util.WaitForFrames(2));
-                ParkingGame.Performance.DevicePerformance.Instance.SetShaders();
+                Performance.DevicePerformance.Instance.SetShaders();
             }
 
             yield return StartCoroutine(Util.WaitForFrames(3));

@@ -9,7 +9,6 @@
  */
 using ValvitixGhost;
 using ParkingGame.Gameplay;
-using ParkingGame.Traffic;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

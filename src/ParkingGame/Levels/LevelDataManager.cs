@@ -1,7 +1,5 @@
 using DataManagement;
-using ParkingGame.Extensions;
-using ParkingGame.Performance;
-using ParkingGame.Settings;
+using Performance;
 using Settings;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,51 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace ParkingGame.Gameplay
+{
+	/// <summary>
+	/// The animation played between the end of play and the end screen. It runs for duration
+	/// seconds of game time and then raises AnimationFinished, unless it is stopped first.
+	/// </summary>
+	public class EndGameAnimation : MonoBehaviour
+	{
+		[SerializeField] private float duration = 2f;
+
+		public bool IsPlaying { get; private set; }
+
+		public void Play()
+		{
+			Stop();
+			IsPlaying = true;
+			StartCoroutine("PlayRoutine");
+		}
+
+		public void Stop()
+		{
+			StopCoroutine("PlayRoutine");
+			IsPlaying = false;
+		}
+
+		private IEnumerator PlayRoutine()
+		{
+			for (float time = 0; time < duration; time += Time.deltaTime)
+			{
+				yield return null;
+			}
+
+			IsPlaying = false;
+			OnAnimationFinished();
+		}
+
+		public event Action AnimationFinished;
+
+		private void OnAnimationFinished()
+		{
+			if (AnimationFinished != null)
+			{
+				AnimationFinished();
+			}
+		}
+	}
+}

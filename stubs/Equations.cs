@@ -1,0 +1,17 @@
+// Stands in for the easing helper: Robert Penner's easing equations, a value moved from begin by change
+// over duration, at time t, along the chosen curve.
+using System;
+
+public enum Ease
+{
+    EaseInCirc
+}
+
+public static class Equations
+{
+    public static float ChangeFloat(float t, float begin, float change, float duration, Ease ease)
+    {
+        t /= duration;
+        return -change * ((float)Math.Sqrt(1f - t * t) - 1f) + begin;
+    }
+}
