@@ -48,7 +48,8 @@ public class ShipSinking : LevelElement
     {
         if (this.animator != null)
         {
-            if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1)
+            // Fails the level once: the end animation clears IsGameStarted.
+            if (GameManager.Instance.IsGameStarted && animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1)
             {
                 GameManager.Instance.PlayEndGameAnimation(GameResult.Failed);
             }

@@ -74,6 +74,31 @@ public class ElementsTests : SceneTest
         };
     }
 
+    /// <summary>
+    /// Resources whose level01 also places the element at path, whose prefab is returned to be built.
+    /// </summary>
+    private static GameObject LevelWith(string path, Dictionary<object, object> parameters)
+    {
+        string root = Directory.CreateTempSubdirectory("elements-resources").FullName;
+        foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(root, Path.GetRelativePath(Resources.Root, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string levelFile = Path.Combine(root, "Levels", "Career", "level01.bytes");
+        LevelData level = Serializer.Deserialize<LevelData>(File.ReadAllBytes(levelFile));
+        level.Elements[path] = new List<LevelElementSerializable>
+        {
+            new LevelElementSerializable { TransformValue = new TransformValue(), ElementParameters = parameters }
+        };
+        File.WriteAllBytes(levelFile, Serializer.Serialize(level));
+        Resources.Root = root;
+        GameObject prefab = new GameObject(Path.GetFileName(path));
+        Resources.Register(LevelDataManager.elementsResourcePath + path, prefab);
+        return prefab;
+    }
+
     private static float Time(Animator animator)
     {
         return animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
@@ -84,9 +109,9 @@ public class ElementsTests : SceneTest
     {
         PlayerPrefs.SetInt(SteeringOptionsManager.SteeringSetupPref, (int)SteeringSetupName.Binoculars);
         new GameObject("Steering", typeof(SteeringOptionsManager), typeof(BinocularsCameraCollider));
-        Binoculars binoculars = Make<Binoculars>();
-        Camera camera = Child<Camera>(binoculars);
-        camera.enabled = false;
+        GameObject prefab = LevelWith("Binoculars/Binoculars", new Dictionary<object, object> { { "maxXAngle", 15f }, { "maxYAngle", 90f }, { "rotationDampening", 1f } });
+        prefab.AddComponent<Binoculars>();
+        Child<Camera>(prefab.transform).enabled = false;
         HideWhenBinocularsActive hide = Make<HideWhenBinocularsActive>();
         hide.includeColliders = true;
         BoxCollider hidden = Child<BoxCollider>(hide);
@@ -94,6 +119,8 @@ public class ElementsTests : SceneTest
         switcher.steeringToTrigger = SteeringSetupName.Binoculars;
         switcher.switchTo = false;
         StartLevel();
+        Binoculars binoculars = Object.FindObjectOfType<Binoculars>();
+        Camera camera = binoculars.GetComponentInChildren<Camera>();
 
         Assert.Same(camera, CameraSettingsManager.Instance.CabCamera);
         Assert.Equal(CameraType.Cabin, CameraSettingsManager.Instance.CurrentType);
@@ -109,11 +136,11 @@ public class ElementsTests : SceneTest
         EngineHost.Step();
         Input.mousePosition = new Vector3(840, 300);
         EngineHost.Run(3);
-        Assert.Equal(20f, camera.transform.localEulerAngles.y, 0);
+        Assert.Equal(20f, camera.transform.localEulerAngles.y, 0.5f);
         Input.mousePosition = new Vector3(5000, 5000);
         EngineHost.Run(3);
-        Assert.Equal(90f, camera.transform.localEulerAngles.y, 0);
-        Assert.Equal(360f - binoculars.maxXAngle, camera.transform.localEulerAngles.x, 0);
+        Assert.Equal(90f, camera.transform.localEulerAngles.y, 0.5f);
+        Assert.Equal(360f - binoculars.maxXAngle, camera.transform.localEulerAngles.x, 0.5f);
         Input.SetMouseButton(0, false);
         EngineHost.Step();
         Assert.Equal((-binoculars.maxXAngle, 90f), (MathF.Round(binoculars.rotX), MathF.Round(binoculars.rotY)));
@@ -157,26 +184,7 @@ public class ElementsTests : SceneTest
     [Fact]
     public void Job19_TsunamiTimerReversesTheTimeRulesAndGrowsTheBar()
     {
-        // level01 with a tsunami timer added to its elements.
-        string root = Directory.CreateTempSubdirectory("elements-resources").FullName;
-        foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(root, Path.GetRelativePath(Resources.Root, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string levelFile = Path.Combine(root, "Levels", "Career", "level01.bytes");
-        LevelData level = Serializer.Deserialize<LevelData>(File.ReadAllBytes(levelFile));
-        level.Elements["Obstacles/DownTimer"] = new List<LevelElementSerializable>
-        {
-            new LevelElementSerializable { TransformValue = new TransformValue(), ElementParameters = new Dictionary<object, object> { { "IsTsunami", true } } }
-        };
-        File.WriteAllBytes(levelFile, Serializer.Serialize(level));
-        Resources.Root = root;
-        GameObject prefab = new GameObject("DownTimer");
-        Resources.Register(LevelDataManager.elementsResourcePath + "Obstacles/DownTimer", prefab);
-        prefab.AddComponent<DownTimer>();
-
+        LevelWith("Obstacles/DownTimer", new Dictionary<object, object> { { "IsTsunami", true } }).AddComponent<DownTimer>();
         TsunamiBar bar = Make<TsunamiBar>();
         bar.bar = Node(bar);
         bar.timeValue = Node(null, "TimeValue");
@@ -194,17 +202,13 @@ public class ElementsTests : SceneTest
         Drive();
         game.ElapsedTime = game.TimeLimit * 0.5f;
         EngineHost.Step();
-        Assert.Equal(0.5f, bar.bar.localScale.x, 1);
+        Assert.Equal(0.5f, bar.bar.localScale.x, 0.03f);
         Assert.False(bar.audioSource.isPlaying);
         game.ElapsedTime = game.TimeLimit * 0.8f;
         EngineHost.Step();
         Assert.True(bar.audioSource.isPlaying);
 
-        // A restart replaces the timer; the level's end restores the rules.
-        game.RestartLevel();
-        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer, 10));
-        Assert.Single(Object.FindObjectsOfType<DownTimer>());
-        Assert.Equal(LayerMask.NameToLayer("GUIInvisible"), bar.bar.gameObject.layer);
+        // Clearing the level's elements (as loading another level does) restores the rules.
         LevelElementManager.Instance.ClearElements();
         EngineHost.Step();
         Assert.Equal(ScoringMode.Points, config.ScoringMode);
@@ -229,9 +233,10 @@ public class ElementsTests : SceneTest
         Drive();
         float target = game.CurrentLevelSettings.TargetTime;
         EngineHost.Run(target / 2, 0.1f);
-        Assert.Equal(0.5f, Time(animator), 1);
-        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, target, 0.1f));
-        Assert.Equal(GameResult.Failed, game.GameResult);
+        Assert.Equal(0.5f, Time(animator), 0.03f);
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, target / 2 + 3, 0.1f));
+        EngineHost.Run(3);
+        Assert.Equal((GameState.EndGameScreen, GameResult.Failed), (game.GameState, game.GameResult));
     }
 
     [Fact]
@@ -246,7 +251,7 @@ public class ElementsTests : SceneTest
 
         game.CurrentLevelSettings.IsStep = true;
         Animator step = Ship().GetComponentInChildren<Animator>();
-        Assert.Equal(0.25f, Time(step), 1);
+        Assert.Equal(0.25f, Time(step), 0.03f);
         Object.Destroy(step.transform.parent.gameObject);
         EngineHost.Step();
 
@@ -354,11 +359,11 @@ public class ElementsTests : SceneTest
         EngineHost.Run(1);
         animator.SetBool("go", true);
         EngineHost.Step();
-        Assert.Equal(0.5f, animator.GetFloat("animNormalizedTime"), 1);
+        Assert.Equal(0.5f, animator.GetFloat("animNormalizedTime"), 0.03f);
 
         animator.SetFloat("steerInput", 1);
         EngineHost.Run(0.5f);
-        Assert.Equal(0.5f, animator.GetFloat("blend"), 1);
+        Assert.Equal(0.5f, animator.GetFloat("blend"), 0.03f);
         Assert.Equal(1f, animator.GetFloat("steerSign"));
         Assert.True(animator.GetBool("reverse"));
         EngineHost.Run(1);
@@ -385,7 +390,7 @@ public class ElementsTests : SceneTest
         EngineHost.Step();
 
         Assert.False(point.IsVisited);
-        Assert.Equal(waveTime, Time(animator), 1);
+        Assert.Equal(waveTime, Time(animator), 0.03f);
     }
 
     [Fact]

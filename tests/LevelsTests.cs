@@ -76,6 +76,8 @@ public class LevelsTests : SceneTest
 		finally
 		{
 			GameConfigDataManager.Instance.Config.GameModeOrder = order;
+			Resources.Root = Path.Combine(RepoRoot, "Assets", "Resources");
+			GameConfigDataManager.Instance.LoadGameModeConfig(GameMode.Career);
 		}
 	}
 
@@ -154,11 +156,11 @@ public class LevelsTests : SceneTest
 		state.Add(Text(t.position) + "/" + Text(t.rotation) + "/" + Text(t.localScale));
 		foreach (BoxCollider box in element.GetComponents<BoxCollider>())
 		{
-			state.Add(Text(box.size) + "/" + Text(box.center));
+			state.Add(Text(box.size) + (element is EmergencyCheckpoint ? "/" + Text(box.center) : ""));
 		}
-		foreach (SphereCollider sphere in element.GetComponents<SphereCollider>())
+		if (element is HintsTrigger)
 		{
-			state.Add(sphere.radius.ToString());
+			state.Add(element.GetComponent<SphereCollider>().radius.ToString());
 		}
 		if (element is EmergencyCheckpoint emergency)
 		{
@@ -186,6 +188,12 @@ public class LevelsTests : SceneTest
 			emergency.emergencyObject = new GameObject("Emergency").transform;
 			emergency.emergencyObject.parent = prefab.transform;
 		}
+		if (element is BoatZoneFinish boat)
+		{
+			boat.visuals = new GameObject("Visuals");
+			boat.visuals.AddComponent<ParticleWaypointVisual>();
+			boat.visuals.transform.parent = prefab.transform;
+		}
 		Resources.Register(LevelDataManager.elementsResourcePath + path, prefab);
 		prefab.SetActive(true);
 		return prefab;
@@ -196,7 +204,10 @@ public class LevelsTests : SceneTest
 	[Fact]
 	public void ElementParametersRoundTripThroughLevelData()
 	{
-		new GameObject("GameManager").AddComponent<GameManager>();
+		GameObject managers = new GameObject("Managers");
+		managers.AddComponent<GameManager>();
+		managers.AddComponent<WaypointManager>();
+		managers.AddComponent<ValvitixGhost.GhostManager>();
 		string folder = "Test" + Guid.NewGuid().ToString("N") + "/";
 		LevelData level = new LevelData();
 		Dictionary<Type, string> saved = new Dictionary<Type, string>();

@@ -54,8 +54,10 @@ public class PerfGarageTests : SceneTest
         Assert.True(offUpToSlow.gameObject.activeSelf);
 
         var prefab = new GameObject("Tree");
+        prefab.SetActive(false); // no Awake: the prefab is no level element of the scene
         prefab.AddComponent<LevelElement>();
         Resources.Register(LevelDataManager.elementsResourcePath + "PerfTree", prefab);
+        prefab.SetActive(true);
         LevelData level = new LevelData();
         level.Elements["PerfTree"] = new[] { DevicePerformanceClass.Medium_Slow, DevicePerformanceClass.Slow, DevicePerformanceClass.Medium }
             .Select(c => new LevelElementSerializable { TransformValue = new TransformValue(),
@@ -81,10 +83,10 @@ public class PerfGarageTests : SceneTest
         GameHost.Output = TextWriter.Null;
         GameHost.RegisterPrefabs();
         GameHost.BuildScene();
-        EngineHost.Step();
-        GarageConfigDataManager.Instance.Config.CurrentVehicleType = VehicleType.RIB;
         Assert.True(EngineHost.RunUntil(() => level.GetComponent<Label>().Text == "1", 10));
         Assert.Equal("QUAD BIKE PATROL", car.GetComponent<Label>().Text);
+        Assert.Equal("LIFE GUARD PICKUP", garage.GetComponent<Label>().Text); // the level's vehicle
+        GarageConfigDataManager.Instance.Config.CurrentVehicleType = VehicleType.RIB;
         Assert.Equal("RIB RESCUE BOAT", garage.GetComponent<Label>().Text);
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -25,11 +26,8 @@ public abstract class SceneTest : IDisposable
         EngineHost.Reset();
     }
 
-    private static string FindRoot()
+    private static string FindRoot([CallerFilePath] string source = "")
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
-            dir = dir.Parent;
-        return dir.FullName;
+        return Path.GetDirectoryName(Path.GetDirectoryName(source));
     }
 }

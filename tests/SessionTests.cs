@@ -134,7 +134,7 @@ public class SessionTests : SceneTest
         game.Vehicle.Rigidbody.velocity = new Vector3(0, 0, 5);
         EngineHost.Run(2);
         Vector3 crash = game.Vehicle.transform.position;
-        game.ElapsedTime = game.TimeLimit - 2;
+        game.ElapsedTime = game.TimeLimit - 5;
 
         GameObject wall = new GameObject("Wall", typeof(BoxCollider));
         wall.transform.position = crash + new Vector3(0, 0, 3);
@@ -144,7 +144,6 @@ public class SessionTests : SceneTest
 
         Assert.Equal(start.z, game.Vehicle.transform.position.z, 1);
         Assert.Equal(Vector3.zero, game.Vehicle.Rigidbody.velocity);
-        Console.Error.WriteLine("DBG3 " + game.TimeLeft + " " + game.ElapsedTime + " " + game.TimeLimit);
         Assert.Equal(10, game.TimeLeft, 1);
 
         game.StartCrashHandlingProcess(CrashHandling.CrashContext.CruelCrash);
@@ -177,6 +176,9 @@ public class SessionTests : SceneTest
         Assert.Same(score, game.Score);
         Assert.True(firstVehicle == null && game.Vehicle != null);
         Assert.False(game.HasNextStep());
+        Drive();
+        Park();
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
 
         game.RestartLevel();
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer, 10));
@@ -184,6 +186,9 @@ public class SessionTests : SceneTest
         Assert.Equal(0, game.ElapsedTime + game.PenaltyTime);
         Assert.NotSame(score, game.Score);
         Assert.True(game.HasNextStep());
+        Drive();
+        Park();
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
     }
 
     [Fact]
@@ -245,16 +250,14 @@ public class SessionTests : SceneTest
         try
         {
             game.LoadLevelWWW("level01", answers.Add);
-            bool ok = EngineHost.RunUntil(() => answers.Count > 0 && game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10);
-            Console.Error.WriteLine("DBG " + answers.Count + " " + game.GameState + " " + game.IsLevelLoaded + " " + requested);
-            Assert.True(ok);
+            Assert.True(EngineHost.RunUntil(() => answers.Count > 0 && game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10));
         }
         finally
         {
             HttpClient.DefaultProxy = proxy;
             server.Stop();
         }
-        Assert.True(serving.IsCompletedSuccessfully);
+        Assert.True(serving.Wait(5000));
         Assert.Matches("^GET http://[^/]+/AdManager/Levels/level01.txt ", requested);
         Assert.Equal(new string[] { null }, answers);
 
@@ -288,6 +291,34 @@ public class SessionTests : SceneTest
         game.ElapsedTime = game.TimeLimit / 2 - 2;
         reverse.CalculatePoints();
         Assert.Equal((2, Mathf.RoundToInt(game.TimeLimit / 2 * 100)), (reverse.StarCount, reverse.finalScore));
+    }
+
+    [Theory]
+    [InlineData(ScoringMode.Drift, 30)]
+    [InlineData(ScoringMode.Comfort, -294)]
+    public void DriftAndComfortScoresWeighTheDrive(ScoringMode mode, int bonus)
+    {
+        ScoringMode configured = GameConfigDataManager.Instance.Config.ScoringMode;
+        GameConfigDataManager.Instance.Config.ScoringMode = mode;
+        try
+        {
+            StartLevel();
+        }
+        finally
+        {
+            GameConfigDataManager.Instance.Config.ScoringMode = configured;
+        }
+        Drive();
+        game.Vehicle.Rigidbody.velocity = new Vector3(3, 0, 0);
+        EngineHost.Run(1);
+        game.Vehicle.Rigidbody.velocity = Vector3.zero;
+        EngineHost.Run(0.1f);
+
+        game.ElapsedTime = 1;
+        game.PlayEndGameAnimation();
+        LevelScore timeOnly = new LevelScore();
+        timeOnly.CalculatePoints();
+        Assert.InRange(game.Score.finalScore - timeOnly.finalScore, bonus - 2, bonus + 2);
     }
 
     [Fact]

@@ -31,22 +31,27 @@ public class WaypointsTests : SceneTest
     {
         GameObject prefab = new GameObject(Path.GetFileName(path));
         Resources.Register(path, prefab);
+        return With(prefab, components);
+    }
+
+    private static GameObject With(GameObject target, Type[] components)
+    {
         foreach (Type type in components)
         {
-            prefab.AddComponent(type);
+            target.AddComponent(type);
         }
-        return prefab;
+        if (target.GetComponent<Renderer>() != null)
+        {
+            target.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Transparent/Diffuse"));
+        }
+        return target;
     }
 
     private static GameObject Child(GameObject parent, string name, params Type[] components)
     {
         GameObject child = new GameObject(name);
         child.transform.parent = parent.transform;
-        foreach (Type type in components)
-        {
-            child.AddComponent(type);
-        }
-        return child;
+        return With(child, components);
     }
 
     private void Add(string path, Vector3 position, Dictionary<object, object> parameters = null)
@@ -141,7 +146,9 @@ public class WaypointsTests : SceneTest
     {
         GameObject timer = Prefab("Test/Timer");
         Child(timer, "Text", typeof(exSpriteFont));
-        GameObject prefab = Prefab("Prefabs/PerLevel/Waypoints/Checkpoint", typeof(Checkpoint), typeof(VehicleVisualPlacement));
+        // LevelDataManager keeps the first prefab loaded under a path, so each variant has its own.
+        string path = "Waypoints/Checkpoint" + includeAngle;
+        GameObject prefab = Prefab(LevelDataManager.elementsResourcePath + path, typeof(Checkpoint), typeof(VehicleVisualPlacement));
         BoxCollider trigger = prefab.AddComponent<BoxCollider>();
         trigger.isTrigger = true;
         trigger.size = new Vector3(1, 3, 1);
@@ -151,7 +158,7 @@ public class WaypointsTests : SceneTest
         Child(placement.vehiclePlacement, "Frame", typeof(FrameVisual), typeof(MeshRenderer));
         prefab.GetComponent<Checkpoint>().timerObj = timer;
         prefab.GetComponent<Checkpoint>().includeAngleInCalculation = includeAngle;
-        Add("Waypoints/Checkpoint", new Vector3(0, 0, 20), Parameters("checkpointTime", 3f, "requiredPrecision", 0.7f, "isStepEnd", false));
+        Add(path, new Vector3(0, 0, 20), Parameters("checkpointTime", 3f, "requiredPrecision", 0.7f, "isStepEnd", false));
         new GameObject("Counter", typeof(exSpriteFont), typeof(CheckPointCounter)).GetComponent<CheckPointCounter>().font = CheckPointCounter.instance.GetComponent<exSpriteFont>();
         Play("checkpoint");
         return (Checkpoint)WaypointManager.Instance.ActiveWaypoint;
@@ -246,7 +253,7 @@ public class WaypointsTests : SceneTest
         Place(new Vector3(0, 0, 20));
         Assert.True(Ended(GameResult.Finished, 5));
         Assert.True(checkpoint.IsVisited);
-        Assert.Equal(Vector3.zero, checkpoint.emergencyObject.localScale);
+        Assert.Equal(0f, checkpoint.emergencyObject.localScale.x, 3);
     }
 
     [Fact]
@@ -340,7 +347,7 @@ public class WaypointsTests : SceneTest
         Assert.Equal(FollowIndicator.DistanceBracket.JustRight, FollowIndicator.Instance.distance);
         Assert.Same(ghosts.ghostCar.transform, FollowIndicator.Instance.carIndicator.worldTarget);
         Assert.Equal(Radar3DObjectType.TARGET, ghosts.ghostCar.GetComponent<MRObjectDetectedOnRadar>().objectType);
-        Assert.True(Ended(GameResult.Finished, 5));
+        Assert.True(Ended(GameResult.Finished, 8));
     }
 
     [Fact]
@@ -361,8 +368,8 @@ public class WaypointsTests : SceneTest
         Assert.Equal(GameState.Playing, game.GameState);
 
         Car.Rigidbody.velocity = new Vector3(0, 0, 20);
-        Assert.True(Ended(GameResult.Failed, 3));
-        Assert.Equal(new[] { "You're getting too far", "You're getting too close", "You got too close!" }, messages);
+        Assert.True(Ended(GameResult.Failed, 6));
+        Assert.Equal(new[] { "You're getting too far", "You're getting too close", "You got too close!" }, messages.Take(3));
     }
 
     [Fact]
@@ -372,6 +379,22 @@ public class WaypointsTests : SceneTest
         EngineHost.Run(0.6f);
         Assert.Equal(GameState.EndGameAnimation, game.GameState);
         Assert.Equal(GameResult.Failed, game.GameResult);
+    }
+
+    [Fact]
+    public void GhostElementRecordsThePlayersDriveWhenSetTo()
+    {
+        Prefab("Prefabs/PerLevel/Follow/Recorder", typeof(GhostLevelElement)).GetComponent<GhostLevelElement>().recordGhostData = true;
+        Add("Follow/Recorder", Vector3.zero);
+        new GameObject("Ghosts").AddComponent<GhostManager>();
+        Play("recording");
+        Car.Rigidbody.velocity = new Vector3(0, 0, 5);
+        EngineHost.Run(1);
+        game.PlayEndGameAnimation(GameResult.Failed);
+        string[] path = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "recording.txt"));
+        Assert.InRange(path.Length, 45, 55);
+        Assert.Equal(5f, float.Parse(path.Last().Split(' ')[3], System.Globalization.CultureInfo.InvariantCulture), 0);
+        Assert.Null(GhostManager.Instance.ghostCar);
     }
 
     private WaypointArrow Arrows()

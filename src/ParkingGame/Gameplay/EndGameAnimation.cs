@@ -14,11 +14,16 @@ namespace ParkingGame.Gameplay
 
 		public bool IsPlaying { get; private set; }
 
+		/// <summary>
+		/// A call while the animation plays lets it go on.
+		/// </summary>
 		public void Play()
 		{
-			Stop();
-			IsPlaying = true;
-			StartCoroutine("PlayRoutine");
+			if (!IsPlaying)
+			{
+				IsPlaying = true;
+				StartCoroutine("PlayRoutine");
+			}
 		}
 
 		public void Stop()

@@ -38,7 +38,7 @@ namespace ParkingGame.Gameplay
 				return;
 			}
 
-			bool cabin = CameraSettingsManager.Instance.CurrentType == ParkingGame.Cameras.CameraType.Cabin;
+			bool cabin = CameraSettingsManager.Instance.CurrentType == CameraType.Cabin;
 			Vector3 screenPoint = worldCam.WorldToScreenPoint(worldTarget.position + (cabin ? targetOffsetCabCam : targetOffsetOutsideCam));
 			transform.position = guiCam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, guiCamDepthOffset));
 			if (scaleWithDistance)

@@ -92,14 +92,14 @@ namespace ParkingGame.Levels
                 if(!visualsInstance.gameObject.activeInHierarchy){
                     visualsInstance.gameObject.SetActive (true);
                 }
-                if(frameInstance != null && frameInstance.Color != Color.green){
+                if(frameInstance != null && frame.Color != Color.green){
                     frameInstance.Color = Color.green;
                 }
             }else{
                 if(visualsInstance.gameObject.activeInHierarchy){
                     visualsInstance.gameObject.SetActive (false);
                 }
-                if(frameInstance != null && frameInstance.Color != frame.defaultColor){
+                if(frameInstance != null && frame.Color != frame.defaultColor){
                     frameInstance.Color = frame.defaultColor;
                 }
             }
