@@ -1,5 +1,5 @@
 // Stand-in for the billing SDK (IAP.StoreManager). No store is reachable, so nothing is paid:
-// every check answers unpaid. Only the tests record a purchase, through PurchaseForTests.
+// every check answers unpaid. Nothing here records a purchase; only the tests do, from their own code.
 using System;
 using System.Collections.Generic;
 using ParkingGame;
@@ -35,18 +35,6 @@ namespace IAP
 		public bool ItemOrDependenciesPurchaseCheck(IAPItemID item)
 		{
 			return ItemPurchuaseCheck(item);
-		}
-
-		/// <summary>
-		/// Test use only: records a completed purchase as the store would report it.
-		/// </summary>
-		public void PurchaseForTests(IAPItemID item)
-		{
-			purchased.Add(item);
-			if (InAppPurchuaseSuccess != null)
-			{
-				InAppPurchuaseSuccess(item.ToString());
-			}
 		}
 	}
 }

@@ -208,7 +208,10 @@ public class ElementsTests : SceneTest
         EngineHost.Step();
         Assert.True(bar.audioSource.isPlaying);
 
-        // Clearing the level's elements (as loading another level does) restores the rules.
+        // A restart keeps the tsunami rules; clearing the level's elements restores the normal ones.
+        game.RestartLevel();
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer, 10));
+        Assert.Equal(ScoringMode.ReversedTime, config.ScoringMode);
         LevelElementManager.Instance.ClearElements();
         EngineHost.Step();
         Assert.Equal(ScoringMode.Points, config.ScoringMode);

@@ -128,10 +128,27 @@ public class PerfGarageTests : SceneTest
         AssertShows(paid, true, null); // billing answers unpaid
         settings.GameDifficulty = GameDifficulty.Hard;
         AssertShows(free, false, "0/5");
-        StoreManager.Instance.PurchaseForTests(IAPItemID.iap_princes);
+        Purchase(IAPItemID.iap_princes);
         AssertShows(paid, false, "0/5");
         settings.GameDifficulty = GameDifficulty.Normal;
         AssertShows(free, false, "1/5");
+    }
+
+    // Billing answers unpaid; only this test code records a purchase, and takes it back afterwards.
+    private static void Purchase(IAPItemID item)
+    {
+        Purchased.Add(item);
+        var success = (System.Action<string>)typeof(StoreManager).GetField("InAppPurchuaseSuccess", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(StoreManager.Instance);
+        success?.Invoke(item.ToString());
+    }
+
+    private static HashSet<IAPItemID> Purchased =>
+        (HashSet<IAPItemID>)typeof(StoreManager).GetField("purchased", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(StoreManager.Instance);
+
+    public override void Dispose()
+    {
+        Purchased.Clear();
+        base.Dispose();
     }
 
     [Fact]

@@ -158,6 +158,12 @@ namespace UnityEngine
         public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ParkingGame");
     }
 
+    public static partial class SystemInfo
+    {
+        /// The device's memory in megabytes: this machine's.
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
+    }
+
     public static partial class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);

@@ -498,7 +498,7 @@ namespace ParkingGame.Gameplay
                 // is also written back to GameSettings so later reloads see the step's name.
                 MainLevelSetting.LevelSteps.TryGetValue(currentStep, out levelName);
                 GameSettings.Instance.levelSettings.LevelName = levelName;
-                LevelDataManager.Instance.DestroyVehicle();
+                
                 LoadLevel(
                     GameSettings.Instance.levelSettings.LevelName,
                     GameSettings.Instance.levelSettings.SceneryName,
@@ -631,12 +631,12 @@ namespace ParkingGame.Gameplay
             {
                 LevelDataManager.Instance.LoadLevel(levelName, gameMode, vehicleType, true);
             }
-            // One frame lets the previous level's elements finish being destroyed before the lookups below.
-            yield return null;
+            
+            
 			VehicleSettingsManager.Instance.LoadVehicleSettings(gameDifficulty, vehicleType);
 
-			// The finish monitor is looked up and subscribed only while none is alive, so a load
-			// takes up the new level's monitor once the previous one is destroyed.
+			// The finish monitor is looked up and subscribed only once. Later loads keep the first
+			// one found.
 			if (FinishMonitor == null)
 			{
                 FinishMonitor = FindObjectOfType(typeof(GameFinishMonitor)) as GameFinishMonitor;
@@ -699,8 +699,6 @@ namespace ParkingGame.Gameplay
 				LevelData levelData = Serializer.Deserialize<LevelData>(dataRequest.bytes);
 				if (levelData != null)
 				{
-					LevelDataManager.Instance.DestroyVehicle();
-					yield return null;
 					LevelDataManager.Instance.LoadLevel(levelData);
 					downloadCallback.Invoke(null);
 				}

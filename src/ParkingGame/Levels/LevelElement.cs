@@ -141,7 +141,7 @@ namespace ParkingGame.Levels
 			{
 				if (element != null)
 				{
-					Object.Destroy(element.gameObject);
+					Object.DestroyImmediate(element.gameObject);
 				}
 			}
 			Elements.Clear();
