@@ -1,5 +1,5 @@
-// Stands in for the easing helper: Robert Penner's easing equations, a value moved from begin by change
-// over duration, at time t, along the chosen curve.
+// Stands in for the easing helper: a value moved from begin by change over duration, at time t, along
+// the chosen curve (circular ease-in: slow at first, fast at the end).
 using System;
 
 public enum Ease
