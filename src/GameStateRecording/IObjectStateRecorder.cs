@@ -11,9 +11,6 @@ public interface IObjectState
 /// </summary>
 public interface IObjectStateRecorder
 {
-	IObjectState ObjectState { get; }
-	float BufferLengthSeconds { get; }
-
 	void InitObject(float bufferLengthSeconds);
 	void RecordFrame(float time);
 	void SetFrame(float time);

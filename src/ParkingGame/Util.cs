@@ -14,6 +14,17 @@ namespace ParkingGame
 		}
 
 		/// <summary>
+		/// Waits the seconds of game time a frame at a time; it takes no frame for zero or less.
+		/// </summary>
+		public static IEnumerator WaitForGameSeconds(float seconds)
+		{
+			for (float time = 0; time < seconds; time += Time.deltaTime)
+			{
+				yield return null;
+			}
+		}
+
+		/// <summary>
 		/// The world bounds of all the object's renderers; an object without renderers gives empty
 		/// bounds at its position.
 		/// </summary>

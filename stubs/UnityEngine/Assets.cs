@@ -14,7 +14,6 @@ namespace UnityEngine
     public partial class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; data = bytes; }
         public string text => Encoding.UTF8.GetString(data);
@@ -60,12 +59,6 @@ namespace UnityEngine
             return t;
         }
 
-        public static T Load<T>(string path) where T : Object => As<T>(Load(path));
-        public static Object Load(string path, Type type) => Load(path) is Object o && type.IsInstanceOfType(o) ? o : (Load(path) as GameObject)?.GetComponent(type);
-
-        static T As<T>(Object o) where T : Object =>
-            o as T ?? (typeof(Component).IsAssignableFrom(typeof(T)) && o is GameObject g ? (T)(Object)g.GetComponent(typeof(T)) : null);
-
         /// Everything registered or stored under the folder (and its subfolders), ordered by path.
         public static Object[] LoadAll(string path)
         {
@@ -82,7 +75,6 @@ namespace UnityEngine
             foreach (var pair in registered.Where(p => p.Key.StartsWith(prefix) || prefix.Length == 0)) found[pair.Key] = pair.Value;
             return found.Values.ToArray();
         }
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path).Select(As<T>).Where(o => o != null).ToArray();
 
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
@@ -132,13 +124,9 @@ namespace UnityEngine
         static void Set(string key, object value) { Prefs[key] = value; Save(); }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
         public static void DeleteAll() { Prefs.Clear(); Save(); }
 
         public static void Save()
@@ -153,7 +141,6 @@ namespace UnityEngine
     public static partial class Application
     {
         public static bool isPlaying => true;
-        public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Assets");
         /// Settable in the stand-in; the default is a folder under the user's local application data.
         public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ParkingGame");
     }
@@ -169,26 +156,22 @@ namespace UnityEngine
         public static void Log(object message) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
     }
 
     /// Fetches the URL in the background with HttpClient (default handler, so the process's proxy settings apply).
-    public partial class WWW : CustomYieldInstruction, IDisposable
+    public partial class WWW : CustomYieldInstruction
     {
         internal static readonly List<Task> Pending = new List<Task>();
         readonly Task task;
         byte[] data;
-        public string url { get; }
         public string error { get; private set; }
         public bool isDone => task.IsCompleted;
         public override bool keepWaiting => !isDone;
         public byte[] bytes => isDone ? data ?? new byte[0] : new byte[0];
-        public string text => isDone && data != null ? Encoding.UTF8.GetString(data) : "";
 
         public WWW(string url)
         {
-            this.url = url;
             task = Task.Run(async () =>
             {
                 try
@@ -204,8 +187,6 @@ namespace UnityEngine
             });
             lock (Pending) Pending.Add(task);
         }
-
-        public void Dispose() { }
 
         // A frame lasts up to its length in real time while a download is in flight.
         internal static void WaitForPending(float seconds)

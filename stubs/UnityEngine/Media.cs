@@ -15,15 +15,8 @@ namespace UnityEngine
 
     public partial struct AnimatorStateInfo
     {
-        internal string name;
         public int fullPathHash { get; internal set; }
-        public int shortNameHash { get; internal set; }
-        public int nameHash => fullPathHash;
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public float speedMultiplier { get; internal set; }
-        public bool IsName(string n) => n == name || n == "Base Layer." + name;
     }
 
     public partial class Animator : Behaviour
@@ -79,22 +72,17 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public void SetFloat(int id, float value) => parameters[id] = value;
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => parameters.TryGetValue(id, out object v) && v is float f ? f : 0f;
         public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => parameters.TryGetValue(id, out object v) && v is int i ? i : 0;
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => parameters[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => (parameters.TryGetValue(id, out object v) && v is bool b && b) || triggers.Contains(id);
         public void SetTrigger(string name) => triggers.Add(StringToHash(name));
-        public void SetTrigger(int id) => triggers.Add(id);
         public void StopPlayback() { }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             State s = states.FirstOrDefault(x => x.fullHash == stateNameHash || x.shortHash == stateNameHash);
@@ -109,8 +97,7 @@ namespace UnityEngine
             if (s == null) return new AnimatorStateInfo();
             return new AnimatorStateInfo
             {
-                name = s.name, fullPathHash = s.fullHash, shortNameHash = s.shortHash, normalizedTime = current == null ? 0 : time,
-                length = s.length, speed = speed, speedMultiplier = s.speedParameter == null ? 1f : GetFloat(s.speedParameter)
+                fullPathHash = s.fullHash, normalizedTime = current == null ? 0 : time
             };
         }
 
@@ -171,27 +158,23 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, playOnAwake = true;
         [NonSerialized] bool playing, paused;
         [NonSerialized] float position;
-        [NonSerialized] float oneShotLeft;
-        public bool isPlaying => (playing && !paused) || oneShotLeft > 0;
-        public float time { get { return position; } set { position = value; } }
+        public bool isPlaying => playing && !paused;
 
         public void Play() { if (clip == null) return; playing = true; paused = false; position = 0; }
-        public void Stop() { playing = false; paused = false; position = 0; oneShotLeft = 0; }
+        public void Stop() { playing = false; paused = false; position = 0; }
         public void Pause() { if (playing) paused = true; }
         public void UnPause() { paused = false; }
-        public void PlayOneShot(AudioClip c, float volumeScale = 1f) { if (c != null) oneShotLeft = Math.Max(oneShotLeft, c.length / Math.Max(pitch, 1e-3f)); }
 
         internal override void EngineEnable() { if (playOnAwake && clip != null && !playing) Play(); }
-        internal override void EngineDisable() { playing = false; oneShotLeft = 0; }
+        internal override void EngineDisable() { playing = false; }
 
         // Plays in real time: a clip ends after its length at this pitch, unless it loops.
         internal void Advance(float dt)
         {
             if (!enabled) return;
-            if (oneShotLeft > 0) oneShotLeft = Math.Max(0, oneShotLeft - dt);
             if (!playing || paused || clip == null) return;
             position += dt * pitch;
             if (position >= clip.length)
@@ -204,13 +187,11 @@ namespace UnityEngine
 
     public partial class ParticleSystem : Component
     {
-        [NonSerialized] bool playing, paused;
-        public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
+        [NonSerialized] bool playing;
+        public bool isPlaying => playing;
         IEnumerable<ParticleSystem> Tree(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        public void Play(bool withChildren = true) { foreach (ParticleSystem p in Tree(withChildren)) { p.playing = true; p.paused = false; } }
-        public void Stop(bool withChildren = true) { foreach (ParticleSystem p in Tree(withChildren)) { p.playing = false; p.paused = false; } }
-        public void Pause(bool withChildren = true) { foreach (ParticleSystem p in Tree(withChildren)) if (p.playing) p.paused = true; }
+        public void Play(bool withChildren = true) { foreach (ParticleSystem p in Tree(withChildren)) p.playing = true; }
+        public void Stop(bool withChildren = true) { foreach (ParticleSystem p in Tree(withChildren)) p.playing = false; }
         public void Clear(bool withChildren = true) { }
     }
 
@@ -218,7 +199,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         public static int globalMaximumLOD = int.MaxValue;
-        public int maximumLOD = -1;
         public static Shader Find(string name)
         {
             if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name };
@@ -229,12 +209,11 @@ namespace UnityEngine
     public partial class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public Shader shader;
         public int renderQueue = 2000;
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Shader shader) { name = shader != null ? shader.name : ""; }
         public Material(Material source)
         {
-            shader = source.shader; renderQueue = source.renderQueue; name = source.name;
+            renderQueue = source.renderQueue; name = source.name;
             props = new Dictionary<string, object>(source.props);
         }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
@@ -248,13 +227,11 @@ namespace UnityEngine
     {
         Vector3[] verts = new Vector3[0];
         public Vector3[] vertices { get { return verts; } set { verts = value; RecalculateBounds(); } }
-        public Vector3[] normals = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         public Color[] colors = new Color[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public int vertexCount => vertices.Length;
-        public void Clear() { verts = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; bounds = new Bounds(); }
+        public void Clear() { verts = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; bounds = new Bounds(); }
         public void RecalculateBounds()
         {
             if (vertices.Length == 0) { bounds = new Bounds(); return; }
@@ -262,20 +239,9 @@ namespace UnityEngine
             foreach (Vector3 v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                Vector3 f = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-                n[a] += f; n[b] += f; n[c] += f;
-            }
-            normals = n.Select(v => v.normalized).ToArray();
-        }
         internal Mesh Copy() => new Mesh
         {
-            name = name, verts = (Vector3[])verts.Clone(), normals = (Vector3[])normals.Clone(), uv = (Vector2[])uv.Clone(),
+            name = name, verts = (Vector3[])verts.Clone(), uv = (Vector2[])uv.Clone(),
             colors = (Color[])colors.Clone(), triangles = (int[])triangles.Clone(), bounds = bounds
         };
     }
@@ -299,7 +265,6 @@ namespace UnityEngine
         public Material[] sharedMaterials = new Material[0];
         [NonSerialized] bool instanced;
         public bool isPartOfStaticBatch { get; internal set; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material sharedMaterial
         {
             get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
@@ -346,7 +311,7 @@ namespace UnityEngine
 
     public partial class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth, orthographicSize = 5f;
+        public float fieldOfView = 60f, orthographicSize = 5f;
         public bool orthographic;
         public static Camera main => Scene.LiveComponents<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public int pixelWidth => Screen.width;
@@ -374,21 +339,17 @@ namespace UnityEngine
 
     public partial class Light : Behaviour
     {
-        public float intensity = 1f;
         public Color color = Color.white;
     }
 
     public partial class LensFlare : Behaviour
     {
         public float brightness = 1f;
-        public Color color = Color.white;
     }
 
     public static partial class RenderSettings
     {
-        public static Color ambientLight, ambientSkyColor, ambientEquatorColor, ambientGroundColor, fogColor;
-        public static bool fog;
-        public static float fogDensity;
+        public static Color ambientSkyColor, ambientEquatorColor, ambientGroundColor;
         public static Material skybox;
     }
 

@@ -11,12 +11,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1f;
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
 
         // Velocity only: no gravity or contact response in this stand-in (driving is placed by the host).
         internal void Integrate(float dt)
@@ -79,28 +73,16 @@ namespace UnityEngine
         }
     }
 
-    public partial class Collision
-    {
-        public Collider collider { get; internal set; }
-        public Rigidbody rigidbody => collider.attachedRigidbody;
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
-        public Vector3 relativeVelocity { get; internal set; }
-    }
+    public partial class Collision { }
 
     public partial struct RaycastHit
     {
-        public Vector3 point, normal;
-        public float distance;
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public static partial class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
         static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         internal static void Reset() => touching.Clear();
@@ -142,13 +124,10 @@ namespace UnityEngine
                 return;
             }
             string m = enter ? "OnCollisionEnter" : "OnCollisionExit";
-            Vector3 va = a.attachedRigidbody != null ? a.attachedRigidbody.velocity : Vector3.zero;
-            Vector3 vb = b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector3.zero;
-            Send(a, m, MakeCollision(a, b, va - vb));
-            Send(b, m, MakeCollision(b, a, vb - va));
+            Send(a, m, new Collision());
+            Send(b, m, new Collision());
         }
 
-        static Collision MakeCollision(Collider self, Collider other, Vector3 relative) => new Collision { collider = other, relativeVelocity = relative };
 
         // To the collider's object and, if different, the object of its attached Rigidbody; disabled scripts too.
         static void Send(Collider c, string message, object arg)
@@ -160,9 +139,6 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
                     if (mb.awoken && !mb.destroyed) Scene.Call(mb, message, arg);
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out RaycastHit _, maxDistance, layerMask);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -177,7 +153,7 @@ namespace UnityEngine
                 if (t == null || t.Value > best) continue;
                 best = t.Value;
                 found = true;
-                hitInfo = new RaycastHit { point = origin + d * best, normal = normal, distance = best, collider = c };
+                hitInfo = new RaycastHit { collider = c };
             }
             return found;
         }

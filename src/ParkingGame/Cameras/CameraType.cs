@@ -14,10 +14,5 @@ namespace ParkingGame.Cameras
     /// </summary>
     public enum RelativeCameraPosition
     {
-        Back,
-        Center,
-        Front,
-        Right,
-        Left
     }
 }

@@ -22,8 +22,7 @@ namespace ParkingGame.GameConfiguration
 
 	public enum TimeoutBehaviour
 	{
-		EndGame,
-		KeepPlaying
+		EndGame
 	}
 
 	public class TimeSettings

@@ -15,11 +15,7 @@ namespace ParkingGame.Gameplay
 		public enum CrashContext
 		{
 			RegularCrash,
-			CruelCrash,
-			/// <summary>
-			/// A failure that is not a crash; it can only be continued by rewinding.
-			/// </summary>
-			MissionFailed
+			CruelCrash
 		}
 
 		public enum CrashHandlingResult
@@ -70,10 +66,7 @@ namespace ParkingGame.Gameplay
 
 		private IEnumerator CrashRoutine(CrashContext context, float delay)
 		{
-			for (float time = 0; time < delay; time += Time.deltaTime)
-			{
-				yield return null;
-			}
+			yield return Util.WaitForGameSeconds(delay);
 
 			if (context == CrashContext.CruelCrash)
 			{

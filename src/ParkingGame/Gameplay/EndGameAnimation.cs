@@ -34,10 +34,7 @@ namespace ParkingGame.Gameplay
 
 		private IEnumerator PlayRoutine()
 		{
-			for (float time = 0; time < duration; time += Time.deltaTime)
-			{
-				yield return null;
-			}
+			yield return Util.WaitForGameSeconds(duration);
 
 			IsPlaying = false;
 			OnAnimationFinished();

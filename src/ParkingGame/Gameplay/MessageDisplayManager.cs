@@ -21,7 +21,6 @@ namespace ParkingGame.Gameplay
         {
             public int id;
             public string text;
-            public MessageStyle style;
             public float showTime;
             public float hideTime;
             public bool shown;
@@ -58,7 +57,6 @@ namespace ParkingGame.Gameplay
             Message message = new Message();
             message.id = ++lastId;
             message.text = text;
-            message.style = style;
             message.showTime = Time.time + delay;
             message.hideTime = message.showTime + duration;
             messages.Add(message);

@@ -27,10 +27,7 @@ namespace ParkingGame.Gameplay
 
 		private IEnumerator EnterEndGameTrigger(EndGameTrigger trigger)
 		{
-			for (float time = 0; time < trigger.waitTimeBeforeGameEnd; time += Time.deltaTime)
-			{
-				yield return null;
-			}
+			yield return Util.WaitForGameSeconds(trigger.waitTimeBeforeGameEnd);
 
 			isInEndGameTrigger = true;
 			if (EndGameTriggerEntered != null)

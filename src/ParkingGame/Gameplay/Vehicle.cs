@@ -53,13 +53,6 @@ namespace ParkingGame.Gameplay
 			get { return endGameTrigger == null || Vector3.Angle(transform.forward, endGameTrigger.forward) <= maxApproachAngle; }
 		}
 
-		public IObjectState ObjectState
-		{
-			get { return vehicleState; }
-		}
-
-		public float BufferLengthSeconds { get; private set; }
-
 		private void Awake()
 		{
 			Rigidbody = GetComponent<Rigidbody>();
@@ -109,10 +102,7 @@ namespace ParkingGame.Gameplay
 
 		private IEnumerator EnterEndGameTrigger(EndGameTrigger trigger)
 		{
-			for (float time = 0; time < trigger.waitTimeBeforeGameEnd; time += Time.deltaTime)
-			{
-				yield return null;
-			}
+			yield return Util.WaitForGameSeconds(trigger.waitTimeBeforeGameEnd);
 
 			endGameTrigger = trigger.transform;
 			if (EndGameTriggerEntered != null)
@@ -149,7 +139,6 @@ namespace ParkingGame.Gameplay
 
 		public void InitObject(float bufferLengthSeconds)
 		{
-			BufferLengthSeconds = bufferLengthSeconds;
 			vehicleState = new VehicleState();
 			vehicleState.position = new ValueChangeTracker<Vector3>(transform.position);
 			vehicleState.rotation = new ValueChangeTracker<Quaternion>(transform.rotation);
@@ -190,7 +179,7 @@ namespace ParkingGame.Gameplay
 		#endregion
 	}
 
-	public class VehicleState : IObjectState
+	public class VehicleState
 	{
 		public ValueChangeTracker<Vector3> position;
 		public ValueChangeTracker<Quaternion> rotation;

@@ -72,10 +72,7 @@ namespace ParkingGame.Story
 
         private IEnumerator LvlFailedAnimation()
         {
-            for (float time = 0; time < failedAnimationDuration; time += Time.deltaTime)
-            {
-                yield return null;
-            }
+            yield return Util.WaitForGameSeconds(failedAnimationDuration);
             OnDialogFinished();
         }
 
