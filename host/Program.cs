@@ -79,7 +79,7 @@ public static class GameHost
     }
 
     /// <summary>
-    /// The gameplay scene: its managers, the main camera with the car camera, and the GameManager,
+    /// The gameplay scene: its managers, the main camera with the car cameras, and the GameManager,
     /// whose Start loads the level named in GameSettings. Prints the game's state changes, messages
     /// and menus, and the result on the end screen.
     /// </summary>
@@ -87,8 +87,8 @@ public static class GameHost
     {
         new GameObject("Managers", typeof(PlayerInput), typeof(MenuManager), typeof(MessageDisplayManager), typeof(AudioManager),
             typeof(StoryManager), typeof(WaypointManager), typeof(PointsOfInterestManager), typeof(GameStateRecorder),
-            typeof(CrashHandling), typeof(EndGameAnimation));
-        GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CarCamera));
+            typeof(CrashHandling), typeof(EndGameAnimation), typeof(SteeringOptionsManager), typeof(BinocularsCameraCollider));
+        GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CarCamera), typeof(CarCameras));
         camera.tag = "MainCamera";
         camera.AddComponent<CameraSettingsManager>();
 

@@ -51,7 +51,7 @@ public class MissionCountForSpecifiedVehicle : MonoBehaviour
 	    {
 	       vehicleType = GetComponentInParent<GarageVehicleTypeID>().vehicleType;
 	    }
-	    if (!IAPStoreData.vehiclesToIAPsMap.TryGetValue(vehicleType, out iap)) iap = (IAPItemID) (-1);
+	    IAPStoreData.vehiclesToIAPsMap.TryGetValue(vehicleType, out iap);
 
         Refresh();
     }

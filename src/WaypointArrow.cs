@@ -128,8 +128,8 @@ public class WaypointArrow : MonoBehaviour
 				}
 				else
 				{
-					arrows[i].modelRenderer.transform.position = Vector3.zero;
-					arrows[i].modelRenderer.transform.rotation = Quaternion.identity;
+					arrows[i].modelRenderer.transform.localPosition = Vector3.zero;
+					arrows[i].modelRenderer.transform.localRotation = Quaternion.identity;
 				}
 			}		
 	}

@@ -108,7 +108,6 @@ public class ElementsTests : SceneTest
     public void Job17_BinocularsBecomeTheCabinCameraAndTurnByDragWithinLimits()
     {
         PlayerPrefs.SetInt(SteeringOptionsManager.SteeringSetupPref, (int)SteeringSetupName.Binoculars);
-        new GameObject("Steering", typeof(SteeringOptionsManager), typeof(BinocularsCameraCollider));
         GameObject prefab = LevelWith("Binoculars/Binoculars", new Dictionary<object, object> { { "maxXAngle", 15f }, { "maxYAngle", 90f }, { "rotationDampening", 1f } });
         prefab.AddComponent<Binoculars>();
         Child<Camera>(prefab.transform).enabled = false;
@@ -150,7 +149,7 @@ public class ElementsTests : SceneTest
     public void Job18_EmergencyLightsFlashScaledByCameraDistanceWithTheSiren()
     {
         StartLevel();
-        CarCameras cameras = Make<CarCameras>();
+        CarCameras cameras = Camera.main.GetComponent<CarCameras>();
         cameras.distance = 10;
         cameras.distanceMin = 5;
         EmergencyLights lights = Make<EmergencyLights>();

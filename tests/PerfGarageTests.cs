@@ -22,24 +22,30 @@ public class PerfGarageTests : SceneTest
     [Fact]
     public void QualityManager_ReadsRemoteValuesAndTakesMeasuredOrSavedClass()
     {
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "RemoteConfig.txt"), "MIN_FPS_TO_CHANGE_QUALITY=50\nRAM_MEMORY_TO_SLOW_PERFORMANCE=lots\n");
-        DevicePerformance device = DevicePerformance.Instance;
-        device.SetPerformanceClass(DevicePerformanceClass.Slow); // the measured class
+        // The remote slow limit lies above this machine's memory, so it counts as slow.
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "RemoteConfig.txt"),
+            "MIN_FPS_TO_CHANGE_QUALITY=50\nRAM_MEMORY_TO_SLOW_PERFORMANCE=" + (SystemInfo.systemMemorySize + 1) + "\nRAM_MEMORY_TO_MEDIUM_PERFORMANCE=lots\n");
+        DevicePerformance device = FirstUse();
         AndroidQualityChangeManager quality = AndroidQualityChangeManager.Instance;
-        bool initialized = false;
-        quality.IsInitializedEvent += () => initialized = true;
-        quality.Init();
-        Assert.True(initialized && quality.isInitialized);
+        Assert.True(quality.isInitialized);
         Assert.Equal(50f, quality.minFPSToChangeQuality);
-        Assert.Equal(1400, quality.RAM_MemoryToSlowPerformance); // not a number: default kept
+        Assert.Equal(2200, quality.RAM_MemoryToMediumPerformance); // not a number: default kept
+        Assert.Equal(DevicePerformanceClass.Slow, device.PerformanceClass);
         Assert.Equal(0, PlayerPrefs.GetInt("QualitySelected", -1)); // slow device: quality 0 saved
         device.SetPerformanceClass(DevicePerformanceClass.Medium); // later changes are followed and saved
         Assert.Equal(2, PlayerPrefs.GetInt("QualitySelected"));
 
         PlayerPrefs.SetInt("QualitySelected", 4); // a saved quality wins over the measured class
-        quality.Init();
-        Assert.Equal(DevicePerformanceClass.Fast, device.PerformanceClass);
+        Assert.Equal(DevicePerformanceClass.Fast, FirstUse().PerformanceClass);
         Assert.Equal(600, Shader.globalMaximumLOD);
+    }
+
+    /// <summary>The device as the game first uses it, with a new quality manager.</summary>
+    private static DevicePerformance FirstUse()
+    {
+        foreach (System.Type type in new[] { typeof(DevicePerformance), typeof(AndroidQualityChangeManager) })
+            type.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        return DevicePerformance.Instance;
     }
 
     [Fact]

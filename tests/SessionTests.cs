@@ -57,8 +57,11 @@ public class SessionTests : SceneTest
     private void AnswerContinue(bool accept)
     {
         Assert.True(EngineHost.RunUntil(() => MenuManager.Instance.GetOpenMenu("Continue") != null, 5));
+        EngineHost.Run(1);
+        Assert.True(game.IsPaused);
         MenuManager.Instance.GetOpenMenu("Continue").Answer(accept);
         EngineHost.Step();
+        Assert.False(game.IsPaused);
     }
 
     /// <summary>A copy of the resources to add level files to.</summary>
@@ -112,12 +115,10 @@ public class SessionTests : SceneTest
     {
         StartLevel();
         Drive();
-        float limit = game.TimeLimit;
-
-        game.ElapsedTime = limit;
+        game.ElapsedTime = game.TimeLimit;
         AnswerContinue(true);
         Assert.Equal(GameState.Playing, game.GameState);
-        Assert.Equal(limit + GameConfigDataManager.Instance.Config.TimeSettings.ContinueTimeIncrease, game.TimeLimit);
+        Assert.Equal(GameConfigDataManager.Instance.Config.TimeSettings.ContinueTimeIncrease, game.TimeLeft, 1);
 
         game.ElapsedTime = game.TimeLimit;
         AnswerContinue(false);
@@ -145,6 +146,11 @@ public class SessionTests : SceneTest
         Assert.Equal(start.z, game.Vehicle.transform.position.z, 1);
         Assert.Equal(Vector3.zero, game.Vehicle.Rigidbody.velocity);
         Assert.Equal(10, game.TimeLeft, 1);
+
+        EngineHost.Step();
+        game.StartCrashHandlingProcess(CrashHandling.CrashContext.Other);
+        AnswerContinue(true);
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.Playing, 5));
 
         game.StartCrashHandlingProcess(CrashHandling.CrashContext.CruelCrash);
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
@@ -225,7 +231,29 @@ public class SessionTests : SceneTest
     public void Job6_DownloadedLevelIsPlayedToItsEnd()
     {
         StartLevel();
-        byte[] file = File.ReadAllBytes(Level01(Resources.Root));
+        Drive();
+        EngineHost.Run(1);
+        List<string> answers = new List<string>();
+        Download(new byte[] { 1, 2, 3 }, answers);
+        EngineHost.Run(1);
+        Assert.Equal(new[] { "Serialization error" }, answers);
+        Assert.False(game.IsLevelLoaded);
+        Assert.True(game.ElapsedTime > 2);
+
+        answers.Clear();
+        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level01.txt ", Download(File.ReadAllBytes(Level01(Resources.Root)), answers));
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10));
+        Assert.Equal(new string[] { null }, answers);
+
+        Drive();
+        Park();
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
+        Assert.Equal(GameResult.Finished, game.GameResult);
+    }
+
+    /// <summary>Downloads level01 from a loopback server that answers with the file; returns the request line.</summary>
+    private string Download(byte[] file, List<string> answers)
+    {
         TcpListener server = new TcpListener(IPAddress.Loopback, 0);
         server.Start();
         string requested = null;
@@ -246,11 +274,10 @@ public class SessionTests : SceneTest
         });
         IWebProxy proxy = HttpClient.DefaultProxy;
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
-        List<string> answers = new List<string>();
         try
         {
             game.LoadLevelWWW("level01", answers.Add);
-            Assert.True(EngineHost.RunUntil(() => answers.Count > 0 && game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10));
+            Assert.True(EngineHost.RunUntil(() => answers.Count > 0, 10));
         }
         finally
         {
@@ -258,13 +285,7 @@ public class SessionTests : SceneTest
             server.Stop();
         }
         Assert.True(serving.Wait(5000));
-        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level01.txt ", requested);
-        Assert.Equal(new string[] { null }, answers);
-
-        Drive();
-        Park();
-        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
-        Assert.Equal(GameResult.Finished, game.GameResult);
+        return requested;
     }
 
     [Fact]
@@ -345,6 +366,10 @@ public class SessionTests : SceneTest
         EngineHost.Run(1);
         Assert.Equal(new[] { CrashHandling.CrashHandlingResult.CrashHandlingFailed, CrashHandling.CrashHandlingResult.CrashHandlingFailed,
             CrashHandling.CrashHandlingResult.CrashHandlingContinue, CrashHandling.CrashHandlingResult.CrashHandlingCanceled }, results);
+
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer, 10));
+        game.StartCrashHandlingProcess(CrashHandling.CrashContext.Other);
+        Assert.Equal((GameState.EndGameAnimation, GameResult.Failed), (game.GameState, game.GameResult));
     }
 
     [Fact]

@@ -63,9 +63,10 @@ public class WaypointsTests : SceneTest
     }
 
     /// <summary>
-    /// Loads the level (level01 itself when no element was added) and starts play with a touch of throttle.
+    /// Loads the level (level01 itself when no element was added), with the car at its start or the
+    /// given one, and starts play with a touch of throttle.
     /// </summary>
-    private void Play(string levelName = "level01")
+    private void Play(string levelName = "level01", Vector3? carStart = null)
     {
         string root = Directory.CreateTempSubdirectory("waypoints-res").FullName;
         foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
@@ -83,8 +84,12 @@ public class WaypointsTests : SceneTest
             {
                 level.Elements[path] = level.Elements.GetValueOrDefault(path, new List<LevelElementSerializable>()).Append(element).ToList();
             }
-            File.WriteAllBytes(Path.Combine(root, "Levels", "Career", levelName + ".bytes"), Serializer.Serialize(level));
         }
+        if (carStart != null)
+        {
+            level.Elements.First(pair => LevelDataManager.Instance.IsCarPath(pair.Key)).Value[0].TransformValue.Position = carStart.Value;
+        }
+        File.WriteAllBytes(Path.Combine(root, "Levels", "Career", levelName + ".bytes"), Serializer.Serialize(level));
         Resources.Root = root;
         GameSettings.Instance.levelSettings.GameMode = GameMode.Career;
         GameSettings.Instance.levelSettings.LevelName = levelName;
@@ -413,10 +418,11 @@ public class WaypointsTests : SceneTest
     public void WaypointArrowTurnsToTheWaypointThenToTheFinishAndFades()
     {
         WaypointArrow arrows = Arrows();
-        Play();
+        Play(carStart: new Vector3(0, 0, -12));
         Transform arrow = arrows.transform.GetChild(0);
         Renderer model = arrow.GetComponentInChildren<Renderer>();
         EngineHost.Run(2);
+        Assert.Equal(0f, Vector3.Distance(Car.transform.position, model.transform.position), 2);
         Assert.Equal(1, arrows.transform.childCount);
         Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, arrow.rotation), 0);
         Assert.True(model.material.color.b < 0.05f);

@@ -76,9 +76,12 @@ namespace ParkingGame
 		CRASH_CONTINUE_TIME_BONUS
 	}
 
+	/// <summary>
+	/// Item ids start at 1, so 0 is no item.
+	/// </summary>
 	public enum IAPItemID
 	{
-		iap_more_time,
+		iap_more_time = 1,
 		iap_quad,
 		iap_rib,
 		iap_coast_guard_boat,

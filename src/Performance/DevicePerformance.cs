@@ -18,7 +18,8 @@ namespace Performance
 
     /// <summary>
     /// The device's performance class. It is measured from the device's memory against the quality
-    /// manager's RAM limits when first used, and changed later through SetPerformanceClass.
+    /// manager's RAM limits when first used, right after the manager is initialised, and changed
+    /// later through SetPerformanceClass.
     /// </summary>
     public class DevicePerformance
     {
@@ -31,6 +32,7 @@ namespace Performance
                 if (instance == null)
                 {
                     instance = new DevicePerformance();
+                    AndroidQualityChangeManager.Instance.Init();
                     instance.Measure();
                 }
 

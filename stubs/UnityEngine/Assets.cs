@@ -101,7 +101,6 @@ namespace UnityEngine
                         if (p.Length != 3) continue;
                         string key = Unescape(p[1]);
                         if (p[0] == "i") prefs[key] = int.Parse(p[2], CultureInfo.InvariantCulture);
-                        else if (p[0] == "f") prefs[key] = float.Parse(p[2], CultureInfo.InvariantCulture);
                         else prefs[key] = Unescape(p[2]);
                     }
                 return prefs;
@@ -133,8 +132,8 @@ namespace UnityEngine
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllLines(FilePath, Prefs.Select(p =>
-                (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t" + Escape(p.Key) + "\t" +
-                (p.Value is int i ? i.ToString(CultureInfo.InvariantCulture) : p.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Escape((string)p.Value))));
+                (p.Value is int ? "i" : "s") + "\t" + Escape(p.Key) + "\t" +
+                (p.Value is int i ? i.ToString(CultureInfo.InvariantCulture) : Escape((string)p.Value))));
         }
     }
 

@@ -30,7 +30,7 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public abstract Bounds bounds { get; }
         internal virtual bool Overlaps(Collider other) => bounds.Intersects(other.bounds);
-        internal virtual float? Raycast(Vector3 o, Vector3 d, out Vector3 normal) => Physics.RayBox(bounds, o, d, out normal);
+        internal virtual float? Raycast(Vector3 o, Vector3 d) => Physics.RayBox(bounds, o, d);
     }
 
     public partial class BoxCollider : Collider
@@ -60,15 +60,13 @@ namespace UnityEngine
         internal override bool Overlaps(Collider other) => other is SphereCollider s
             ? (s.WorldCenter - WorldCenter).magnitude <= s.WorldRadius + WorldRadius
             : other.bounds.SqrDistance(WorldCenter) <= WorldRadius * WorldRadius;
-        internal override float? Raycast(Vector3 o, Vector3 d, out Vector3 normal)
+        internal override float? Raycast(Vector3 o, Vector3 d)
         {
-            normal = Vector3.zero;
             Vector3 oc = o - WorldCenter;
             float b = Vector3.Dot(oc, d), c = oc.sqrMagnitude - WorldRadius * WorldRadius, disc = b * b - c;
             if (c <= 0 || disc < 0) return null;
             float t = -b - Mathf.Sqrt(disc);
             if (t < 0) return null;
-            normal = (o + d * t - WorldCenter).normalized;
             return t;
         }
     }
@@ -149,7 +147,7 @@ namespace UnityEngine
             foreach (Collider c in Active())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                float? t = c.Raycast(origin, d, out Vector3 normal);
+                float? t = c.Raycast(origin, d);
                 if (t == null || t.Value > best) continue;
                 best = t.Value;
                 found = true;
@@ -159,9 +157,8 @@ namespace UnityEngine
         }
 
         // Ray against a box (slab test); a ray starting inside the box does not hit it.
-        internal static float? RayBox(Bounds b, Vector3 o, Vector3 d, out Vector3 normal)
+        internal static float? RayBox(Bounds b, Vector3 o, Vector3 d)
         {
-            normal = Vector3.zero;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
             Vector3 lo = b.min, hi = b.max;
             for (int i = 0; i < 3; i++)
@@ -172,10 +169,8 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                Vector3 n = Vector3.zero;
-                n[i] = d[i] > 0 ? -1 : 1;
                 if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-                if (t1 > tmin) { tmin = t1; normal = n; }
+                tmin = Math.Max(tmin, t1);
                 tmax = Math.Min(tmax, t2);
             }
             if (tmin > tmax || tmin < 0) return null;

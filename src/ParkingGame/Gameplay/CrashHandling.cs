@@ -6,16 +6,18 @@ namespace ParkingGame.Gameplay
 {
 	/// <summary>
 	/// Decides whether the game ends after a crash or a time-out, and reports it once per call
-	/// through ShouldGameEnd. A cruel crash fails at once; otherwise the player is offered a continue
-	/// through the "Continue" menu. Accepting a crash's continue first rewinds the recorded state;
-	/// declining fails; a restart while the offer is open cancels it.
+	/// through ShouldGameEnd. A cruel crash fails at once; any other context, a crash or Other, is
+	/// offered a continue through the "Continue" menu, with the level paused while it is open.
+	/// Accepting a crash's continue first rewinds the recorded state; declining fails; a restart
+	/// while the offer is open cancels it.
 	/// </summary>
 	public class CrashHandling : MonoBehaviour
 	{
 		public enum CrashContext
 		{
 			RegularCrash,
-			CruelCrash
+			CruelCrash,
+			Other
 		}
 
 		public enum CrashHandlingResult
@@ -85,12 +87,14 @@ namespace ParkingGame.Gameplay
 			MenuManager.Instance.MenuClosed += HandleMenuClosed;
 			GameManager.Instance.GameRestart += HandleGameRestart;
 			MenuManager.Instance.OpenMenu("Continue");
+			GameManager.Instance.PauseLevel(true);
 
 			while (isOfferOpen)
 			{
 				yield return null;
 			}
 
+			GameManager.Instance.PauseLevel(false);
 			MenuManager.Instance.MenuClosed -= HandleMenuClosed;
 			GameManager.Instance.GameRestart -= HandleGameRestart;
 

@@ -705,6 +705,7 @@ namespace ParkingGame.Gameplay
 				else
 				{
 					downloadCallback.Invoke("Serialization error");
+					yield break;
 				}
 				// As after a normal load: fresh state, then the new level's finish monitor and vehicle.
 				ResetStateParams();
