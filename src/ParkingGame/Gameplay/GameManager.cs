@@ -692,8 +692,8 @@ namespace ParkingGame.Gameplay
 			WWW dataRequest = new WWW(levelURL + levelName + ".txt");
 			yield return dataRequest;
 
-			// When the request returns an error, nothing further happens, and IsLevelLoaded stays
-			// false.
+			// When the request returns an error, the callback is told of it, and IsLevelLoaded
+			// stays false.
 			if (string.IsNullOrEmpty(dataRequest.error))
 			{
 				LevelData levelData = Serializer.Deserialize<LevelData>(dataRequest.bytes);
@@ -720,6 +720,10 @@ namespace ParkingGame.Gameplay
 				// Reuses the normal finishing path, so the start story and waiting for the player
 				// also apply to downloaded levels.
 				StartCoroutine("WaitForAwakesAndSignalLevelLoaded");
+			}
+			else
+			{
+				downloadCallback.Invoke(dataRequest.error);
 			}
 		}
 

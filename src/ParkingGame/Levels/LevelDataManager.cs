@@ -54,15 +54,15 @@ namespace ParkingGame.Levels
         {
             if (step == false)
             {
-                return LoadLevel(GetLevelData(levelName, gameMode));
+                return LoadLevel(GetLevelData(levelName, gameMode), carType);
             }
             else
             {
-                return LoadLevel(GetLevelData(levelName, gameMode,  true));
+                return LoadLevel(GetLevelData(levelName, gameMode,  true), carType);
             }
         }
 
-        public LevelSettings LoadLevel(LevelData levelData)
+        public LevelSettings LoadLevel(LevelData levelData, VehicleType? carType = null)
         {
             // This is set even when levelData is null. ReloadVehicle reads it.
             LastLoadedLevelData = levelData;
@@ -89,7 +89,7 @@ namespace ParkingGame.Levels
             {
                 foreach (var element in pathAndElement.Value)
                 {
-                    LoadLevelElement(element, pathAndElement.Key);
+                    LoadLevelElement(element, pathAndElement.Key, carType);
                 }
             }
             OnLevelLoadingFinished();
@@ -97,16 +97,16 @@ namespace ParkingGame.Levels
             return levelData.Settings;
         }
 
-        private LevelElement LoadLevelElementInstance(string elementPath)
+        private LevelElement LoadLevelElementInstance(string elementPath, VehicleType? carType)
         {
             LevelElement instance;
 
-            // The vehicle path from the level data is replaced by one built from the current
-            // vehicle type and difficulty. It is not cached, so a changed vehicle choice takes
-            // effect on the next load.
+            // The vehicle path from the level data is replaced by one built from the requested
+            // (else the current) vehicle type and the current difficulty. It is not cached, so a
+            // changed vehicle choice takes effect on the next load.
             if (IsCarPath(elementPath))
             {
-                elementPath = CreateVehiclePath(GameSettings.Instance.levelSettings.VehicleType, GameSettings.Instance.levelSettings.GameDifficulty);
+                elementPath = CreateVehiclePath(carType ?? GameSettings.Instance.levelSettings.VehicleType, GameSettings.Instance.levelSettings.GameDifficulty);
 
                 instance = CreateElementInstance(elementPath);
             }
@@ -126,7 +126,7 @@ namespace ParkingGame.Levels
             return instance;
         }
 
-        private LevelElement LoadLevelElement(LevelElementSerializable element, string elementPath)
+        private LevelElement LoadLevelElement(LevelElementSerializable element, string elementPath, VehicleType? carType)
         {
             // The performance filter only runs in play mode, so the editor always loads every
             // element.
@@ -148,7 +148,7 @@ namespace ParkingGame.Levels
                 }
             }
 
-            return LoadLevelElement(element, LoadLevelElementInstance(elementPath), elementPath);
+            return LoadLevelElement(element, LoadLevelElementInstance(elementPath, carType), elementPath);
         }
 
         private LevelElement LoadLevelElement(LevelElementSerializable element, LevelElement currentElementInstace, string elementPath)
@@ -178,7 +178,7 @@ namespace ParkingGame.Levels
             // filter never skips it.
             LevelElementSerializable element = new LevelElementSerializable();
             element.TransformValue = new TransformValue();
-            LevelElement loadedELement = LoadLevelElement(element, type);
+            LevelElement loadedELement = LoadLevelElement(element, type, vehicleType);
 
             return loadedELement;
         }
@@ -196,7 +196,11 @@ namespace ParkingGame.Levels
 
         public LevelElement ReloadVehicle()
         {
-            
+            if (LastLoadedLevelData == null)
+            {
+                return null;
+            }
+
             foreach(var elementPair in LastLoadedLevelData.Elements)
             {
                 string elementPath = elementPair.Key;
