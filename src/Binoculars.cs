@@ -84,6 +84,7 @@ public class Binoculars : LevelElement {
 		}
             
 		binocularsCameraTransform.localRotation = origRot;
+		rotationDestination = origRot;
 
 		rotX = 0;
 		rotY = 0;

@@ -163,7 +163,7 @@ public class EmergencyLights : MonoBehaviour
 			float bA = lightsCount / 2f;
 			float a1 = -maxLightBrightness/(bA * bA - (lightsCount * bA));
 			float b1 = -a1 * lightsCount;
-			float c1 = lightsCount;
+			float c1 = maxLightBrightness;
 			return a1 * (index) * (index) + b1 * (index) + c1;
 		case EmergencyLightMode.SquaredDecrease:
 			float bZ = lightsCount / 2f;

@@ -36,6 +36,9 @@ public class FireBar : MonoBehaviour {
         // starts.
         graphicsAnimation.Play(0);
         graphicsAnimation.Stop();
+        EmergencyCheckpoint.ActionStarted -= HandleActionStarted;
+        EmergencyCheckpoint.ActionFinished -= HandleActionStopped;
+        EmergencyCheckpoint.ActionStopped -= HandleActionStopped;
         EmergencyCheckpoint.ActionStarted += HandleActionStarted;
         EmergencyCheckpoint.ActionFinished += HandleActionStopped;
         EmergencyCheckpoint.ActionStopped += HandleActionStopped;

@@ -71,7 +71,7 @@ public class TsunamiBar : MonoBehaviour {
         // The scream threshold starts one step of 1/amoutOfScreamsPerLevel below full and drops
         // one step per scream.
         float screamsTimer = 1f/amoutOfScreamsPerLevel;
-        while(GameManager.Instance.GameState != GameState.EndGameAnimation || timePercent <= 0 ){
+        while(GameManager.Instance.GameState != GameState.EndGameAnimation){
             timePercent = GameManager.Instance.TimeLeft/ GameManager.Instance.TimeLimit;
             // The width is the used share: 30 of 120 seconds left gives 0.25 remaining and an x
             // scale of 0.75.

@@ -62,7 +62,7 @@ public class WaveTrail : MonoBehaviour {
 			
 			float time = 0.0f;
 			
-			if(i != 0) {
+			if(i != sections.Count - 1) {
 				time = Mathf.Clamp01((Time.time - currentSection.time) / this.time);
 			}
 

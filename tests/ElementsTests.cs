@@ -172,6 +172,8 @@ public class ElementsTests : SceneTest
         Assert.True(dark.brightness < lit.brightness);
         EngineHost.Run(0.3f);
         Assert.True(dark.brightness > lit.brightness);
+        lights.ChangeLightsMode(EmergencyLights.EmergencyLightMode.SquaredIncrease); // full at the ends, dark mid-row
+        Assert.Equal((0.5f, 0f), (dark.brightness, lit.brightness));
 
         lights.SwitchEmergencyLights(false);
         EngineHost.Step();

@@ -168,6 +168,7 @@ public class PerfGarageTests : SceneTest
         Assert.Equal(10, mesh.vertices.Length);
         Assert.Equal(24, mesh.triangles.Length);
         Assert.Equal(new Vector3(1, 0, -4), mesh.vertices[0]); // oldest section, endWidth 2, to the object's left
+        Assert.True(mesh.colors[0].a < mesh.colors[9].a && mesh.uv[0].x > mesh.uv[9].x); // the oldest end fades
         EngineHost.Run(2.5f); // standing still: sections older than time go, one is left, no mesh
         Assert.Empty(go.GetComponent<MeshFilter>().mesh.vertices);
     }

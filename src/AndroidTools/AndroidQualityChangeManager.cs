@@ -200,7 +200,7 @@ namespace AndroidTools
 
             if (PluginManager.GetRemoteParameter(parameterName) != string.Empty)
             {
-                if (!float.TryParse(PluginManager.GetRemoteParameter(parameterName), out outputValue))
+                if (!float.TryParse(PluginManager.GetRemoteParameter(parameterName), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out outputValue))
                 {
                     outputValue = startValue;
                 }
