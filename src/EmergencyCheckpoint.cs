@@ -169,7 +169,7 @@ public class EmergencyCheckpoint : Waypoint
 	public void OnTriggerExit (Collider collider)
 	{
 		if (collider.gameObject.layer == vehicleLayer && !GameManager.Instance.IsPaused) {
-			vehicleCollidersCount--;
+			vehicleCollidersCount = Mathf.Max(vehicleCollidersCount - 1, 0);
 			if (vehicleCollidersCount == 0) {
 				isVehicleInside = false;
 			}

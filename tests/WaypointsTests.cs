@@ -147,12 +147,29 @@ public class WaypointsTests : SceneTest
         Assert.True(Ended(GameResult.Finished, 5));
     }
 
-    private Checkpoint CheckpointLevel(bool includeAngle)
+    [Fact]
+    public void PreciseParkingCountsATrailerOnceAfterAReset()
+    {
+        GameObject trailer = new GameObject("Trailer", typeof(Rigidbody), typeof(Trailer));
+        trailer.AddComponent<BoxCollider>().isTrigger = true;
+        new GameObject("Slot").tag = "TrailerPlacement";
+        Play();
+        PreciseParkingFinish finish = (PreciseParkingFinish)game.FinishMonitor;
+        finish.ResetObjectState();
+        Place(new Vector3(0, 0, 30));
+        EngineHost.Run(0.1f);
+        Place(new Vector3(20, 0, 50), 90);
+        trailer.transform.position = new Vector3(20, 0, 50);
+        EngineHost.Run(1);
+        Assert.True(finish.IsInFinishZone);
+    }
+
+    private Checkpoint CheckpointLevel(bool includeAngle, bool hud = true)
     {
         GameObject timer = Prefab("Test/Timer");
         Child(timer, "Text", typeof(exSpriteFont));
         // LevelDataManager keeps the first prefab loaded under a path, so each variant has its own.
-        string path = "Waypoints/Checkpoint" + includeAngle;
+        string path = "Waypoints/Checkpoint" + includeAngle + hud;
         GameObject prefab = Prefab(LevelDataManager.elementsResourcePath + path, typeof(Checkpoint), typeof(VehicleVisualPlacement));
         BoxCollider trigger = prefab.AddComponent<BoxCollider>();
         trigger.isTrigger = true;
@@ -161,10 +178,13 @@ public class WaypointsTests : SceneTest
         placement.vehiclePlacement = Child(prefab, "Placement");
         placement.cabOutline = Child(placement.vehiclePlacement, "Cab");
         Child(placement.vehiclePlacement, "Frame", typeof(FrameVisual), typeof(MeshRenderer));
-        prefab.GetComponent<Checkpoint>().timerObj = timer;
+        prefab.GetComponent<Checkpoint>().timerObj = hud ? timer : null;
         prefab.GetComponent<Checkpoint>().includeAngleInCalculation = includeAngle;
         Add(path, new Vector3(0, 0, 20), Parameters("checkpointTime", 3f, "requiredPrecision", 0.7f, "isStepEnd", false));
-        new GameObject("Counter", typeof(exSpriteFont), typeof(CheckPointCounter)).GetComponent<CheckPointCounter>().font = CheckPointCounter.instance.GetComponent<exSpriteFont>();
+        if (hud)
+        {
+            new GameObject("Counter", typeof(exSpriteFont), typeof(CheckPointCounter)).GetComponent<CheckPointCounter>().font = CheckPointCounter.instance.GetComponent<exSpriteFont>();
+        }
         Play("checkpoint");
         return (Checkpoint)WaypointManager.Instance.ActiveWaypoint;
     }
@@ -220,6 +240,22 @@ public class WaypointsTests : SceneTest
     }
 
     [Fact]
+    public void CheckpointWithoutTimerOrCounterVisitsAndIsLeftCleanly()
+    {
+        Checkpoint checkpoint = CheckpointLevel(false, false);
+        StringWriter errors = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(errors);
+        Place(checkpoint.transform.position);
+        bool visited = EngineHost.RunUntil(() => checkpoint.IsVisited, 5);
+        Place(Vector3.zero);
+        EngineHost.Run(0.1f);
+        Console.SetError(console);
+        Assert.True(visited);
+        Assert.DoesNotContain("Exception", errors.ToString());
+    }
+
+    [Fact]
     public void EmergencyCheckpointPutsOutTheFireAndEndsTheLevel()
     {
         GameObject prefab = Prefab("Prefabs/PerLevel/Waypoints/Emergency", typeof(EmergencyCheckpoint), typeof(BoxCollider), typeof(OnObjectAnimationPlayer));
@@ -239,6 +275,17 @@ public class WaypointsTests : SceneTest
         cannon.transform.position = new Vector3(0, 0, 20);
         Play("emergency");
         EmergencyCheckpoint checkpoint = (EmergencyCheckpoint)WaypointManager.Instance.ActiveWaypoint;
+
+        Place(new Vector3(0, 0, 20));
+        EngineHost.Run(0.1f);
+        checkpoint.ResetObjectState();
+        foreach (float x in new[] { 30f, 0f, 30f })
+        {
+            Place(new Vector3(x, 0, 20));
+            EngineHost.Run(0.1f);
+        }
+        Assert.False(checkpoint.isVehicleInside);
+        checkpoint.SetActive(1);
 
         Place(new Vector3(0, 0, 20));
         EngineHost.Run(1);
@@ -319,9 +366,24 @@ public class WaypointsTests : SceneTest
         EngineHost.Run(0.1f);
         Assert.True(zoneVisuals.gameObject.activeSelf);
         Assert.Equal(Color.green, outline.Color);
+        zone.ResetObjectState();
+        Assert.Single(zone.GetComponentsInChildren<ParticleWaypointVisual>(true));
+        Assert.Single(zone.GetComponentsInChildren<FrameVisual>());
         Place(new Vector3(0, 0, 40), 0, new Vector3(0, 0, 4));
         Assert.True(Ended(GameResult.Finished, 5));
         Assert.False(Car.CanDrive);
+    }
+
+    [Fact]
+    public void BoatZoneWithoutVisualsFinishes()
+    {
+        GameObject prefab = Prefab("Prefabs/PerLevel/Finish/BareZone", typeof(BoatZoneFinish), typeof(EndGameTrigger));
+        prefab.GetComponent<BoatZoneFinish>().frame = Prefab("Test/Frame", typeof(FrameVisual), typeof(MeshRenderer)).GetComponent<FrameVisual>();
+        Add("Finish/BareZone", new Vector3(0, 0, 40), Parameters("hasNextStep", false, "triggerSize", new[] { 8f, 3f, 8f }));
+        Play("barezone");
+        Assert.Equal(Color.green, game.FinishMonitor.GetComponentInChildren<FrameVisual>().Color);
+        Place(new Vector3(0, 0, 40));
+        Assert.True(Ended(GameResult.Finished, 5));
     }
 
     private GhostManager FollowLevel(FollowVehicleFinish.GameFinishType finishType)

@@ -73,6 +73,10 @@ namespace ParkingGame.Levels
         {
             base.OnDestroy ();
             Destroy(visualsInstance);
+            if (vehicle != null) {
+                vehicle.EndGameTriggerEntered -= HandleEndGameTriggerEntered;
+                vehicle.EndGameTriggerExited -= HandleEndGameTriggerExited;
+            }
         }
     
         protected override void Update ()
@@ -89,17 +93,17 @@ namespace ParkingGame.Levels
             // The activeInHierarchy and colour checks avoid repeating SetActive or colour writes
             // every frame.
             if(WaypointManager.Instance.VisitedAll){
-                if(!visualsInstance.gameObject.activeInHierarchy){
+                if(visualsInstance != null && !visualsInstance.gameObject.activeInHierarchy){
                     visualsInstance.gameObject.SetActive (true);
                 }
-                if(frameInstance != null && frame.Color != Color.green){
+                if(frameInstance != null && frameInstance.Color != Color.green){
                     frameInstance.Color = Color.green;
                 }
             }else{
-                if(visualsInstance.gameObject.activeInHierarchy){
+                if(visualsInstance != null && visualsInstance.gameObject.activeInHierarchy){
                     visualsInstance.gameObject.SetActive (false);
                 }
-                if(frameInstance != null && frame.Color != frame.defaultColor){
+                if(frameInstance != null && frameInstance.Color != frame.defaultColor){
                     frameInstance.Color = frame.defaultColor;
                 }
             }
@@ -127,7 +131,8 @@ namespace ParkingGame.Levels
         public override void ResetObjectState ()
         {
             base.ResetObjectState ();
-            // Reset runs the full setup again: component lookups, vehicle hookup and visuals.
+            // Reset runs the full setup again: component lookups, vehicle hookup and visuals; the
+            // visuals and frame are instantiated only the first time.
             InitSettings ();
         }
 
@@ -185,7 +190,7 @@ namespace ParkingGame.Levels
             maxAwardedDistance = Mathf.Sqrt (trigger.bounds.size.x * trigger.bounds.size.x + trigger.bounds.size.z * trigger.bounds.size.z) * 0.5f;
             RequiredPrecision = 0.35f;
 
-            if (visuals != null) {
+            if (visuals != null && visualsInstance == null) {
                 visualsInstance = Instantiate (visuals).GetComponent<ParticleWaypointVisual> ();
             }
             SetupVisuals ();          
@@ -197,6 +202,8 @@ namespace ParkingGame.Levels
             vehicle = GameManager.Instance.Vehicle;
             // The vehicle can collide outside the zone and not while inside it.
             vehicle.cancollide = true;
+            GameManager.Instance.Vehicle.EndGameTriggerEntered -= HandleEndGameTriggerEntered;
+            GameManager.Instance.Vehicle.EndGameTriggerExited -= HandleEndGameTriggerExited;
             GameManager.Instance.Vehicle.EndGameTriggerEntered += HandleEndGameTriggerEntered;
             GameManager.Instance.Vehicle.EndGameTriggerExited += HandleEndGameTriggerExited;
         }
@@ -222,15 +229,17 @@ namespace ParkingGame.Levels
             // at scale 2 gives a frame of 8.8, 4.4, 13.2.
             Vector3 flatScale = Vector3.Scale (trigger.size, transform.localScale);
             Vector3 visualSize = new Vector3 (trigger.size.x, 1f, trigger.size.z);
-            visualsInstance.transform.parent=transform;
-            visualsInstance.Size = visualSize;
-            // This sits on the bottom face, half the scaled height below the centre: size.y 2 at
-            // scale 1 places it 1 unit down.
-            visualsInstance.transform.position = transform.position + Vector3.down * (trigger.size.y*transform.localScale.y) / 2f;
-            visualsInstance.transform.localRotation = Quaternion.identity;
-            // The visual stays hidden until Update sees every waypoint visited.
-            visualsInstance.gameObject.SetActive (false);
-            if(frame!= null){
+            if (visualsInstance != null) {
+                visualsInstance.transform.parent=transform;
+                visualsInstance.Size = visualSize;
+                // This sits on the bottom face, half the scaled height below the centre: size.y 2 at
+                // scale 1 places it 1 unit down.
+                visualsInstance.transform.position = transform.position + Vector3.down * (trigger.size.y*transform.localScale.y) / 2f;
+                visualsInstance.transform.localRotation = Quaternion.identity;
+                // The visual stays hidden until Update sees every waypoint visited.
+                visualsInstance.gameObject.SetActive (false);
+            }
+            if(frame!= null && frameInstance == null){
                 frameInstance = Instantiate (frame);
                 frameInstance.transform.localRotation = Quaternion.identity;
                 frameInstance.name = "OutlineFrame";

@@ -227,6 +227,7 @@ namespace ParkingGame.Levels
 			else
 			{
 				Debug.Log("Ghost Car is NULL!");
+				return;
 			}
 			InitIndicators();
 		}

@@ -328,12 +328,16 @@ namespace ParkingGame.Levels
 
 		private void InitCarEvents()
 		{
+			GameManager.Instance.Vehicle.EndGameTriggerEntered -= CarInEndZone;
+			GameManager.Instance.Vehicle.EndGameTriggerExited -= CarOutOfEndZone;
 			GameManager.Instance.Vehicle.EndGameTriggerEntered += CarInEndZone;
 			GameManager.Instance.Vehicle.EndGameTriggerExited += CarOutOfEndZone;
 			if (GameManager.Instance.Trailers != null)
 			{
 				for (int i = 0; i < GameManager.Instance.Trailers.Length; i++)
 				{
+					GameManager.Instance.Trailers[i].EndGameTriggerEntered -= TrailerInEndZone;
+					GameManager.Instance.Trailers[i].EndGameTriggerExited -= TrailerOutOfEndZone;
 					GameManager.Instance.Trailers[i].EndGameTriggerEntered += TrailerInEndZone;
 					GameManager.Instance.Trailers[i].EndGameTriggerExited += TrailerOutOfEndZone;
 				}
@@ -351,8 +355,8 @@ namespace ParkingGame.Levels
 		}
 
 		/// <summary>
-		/// This is a counter, not a set of indices: each enter adds one, each exit removes one, and
-		/// InitSettings resets it to zero.
+		/// This is a counter, not a set of indices: each enter adds one, each exit removes one down
+		/// to zero, and InitSettings resets it to zero.
 		/// </summary>
 		private void TrailerInEndZone(Transform trigger, int index)
 		{
@@ -361,7 +365,7 @@ namespace ParkingGame.Levels
 
 		private void TrailerOutOfEndZone(Transform trigger, int index)
 		{
-			trailersInEndZone--;
+			trailersInEndZone = Mathf.Max(trailersInEndZone - 1, 0);
 		}
 	}
 }

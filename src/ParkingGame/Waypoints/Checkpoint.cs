@@ -127,11 +127,10 @@ namespace ParkingGame.Waypoints
 			checkpointTimeLeft = checkpointTime;
 			tmpCheckpoint = checkpointTime;
 
-			// On this path HandleVehicleLoaded is not called, so frame stays unset and the frame
-			// colour calls return early.
+			// With the vehicle already loaded, the frame, placement and text are set up at once.
 			if (GameManager.Instance.Vehicle != null)
 			{
-				InitTextObject();
+				HandleVehicleLoaded();
 			}
 			else
 			{
@@ -235,32 +234,33 @@ namespace ParkingGame.Waypoints
 						{
 							counter.SetFontActive(true);
 						}
+					}
 
-						// Disabling the component stops further Update calls. base.VisitWaypoint
-						// is called directly, skipping this class's override, which only sets the
-						// finish-zone state.
-						if (checkpointTimeLeft <= 0f && !isStepEnded)
+					// Disabling the component stops further Update calls. base.VisitWaypoint
+					// is called directly, skipping this class's override, which only sets the
+					// finish-zone state.
+					if (checkpointTimeLeft <= 0f && !isStepEnded)
+					{
+						if (isStepEnd)
 						{
-							if (isStepEnd)
-							{
-								Debug.Log("next step");
-								if (animationPlayer != null)
-									animationPlayer.CallAnimation();
-								else
-									Debug.LogError("ERROR: Used animation checkpoint on object without animation caller, ending level.");
-								
-								isStepEnded = true;
-								timer.text = string.Empty;
-							}
+							Debug.Log("next step");
+							if (animationPlayer != null)
+								animationPlayer.CallAnimation();
 							else
-							{
-								counter.SetText(goText);
-								SetColorOnCheckpointCounter(goText);
-							}
-							SetVehiclePlacementFrameColor(0f);
-							enabled = false;
-							base.VisitWaypoint();
+								Debug.LogError("ERROR: Used animation checkpoint on object without animation caller, ending level.");
+							
+							isStepEnded = true;
+							if (timer != null)
+								timer.text = string.Empty;
 						}
+						else if (counter != null)
+						{
+							counter.SetText(goText);
+							SetColorOnCheckpointCounter(goText);
+						}
+						SetVehiclePlacementFrameColor(0f);
+						enabled = false;
+						base.VisitWaypoint();
 					}
 
 					if (!IsBusIndicator)
@@ -277,7 +277,7 @@ namespace ParkingGame.Waypoints
 
 					if (timer != null)
 					{
-						if (counter.GetText() != string.Empty)
+						if (counter != null && counter.GetText() != string.Empty)
 							counter.SetText(string.Empty);
 						// alignment is the truck angle plus the average trailer angle in degrees;
 						// it is only updated when includeAngleInCalculation is set.
@@ -296,7 +296,7 @@ namespace ParkingGame.Waypoints
 						OnHideBusIndicator();
 						IsBusIndicator = false;
 					}
-					if (counter.GetFontActive())
+					if (counter != null && counter.GetFontActive())
 					{
 						counter.SetFontActive(false);
 					}
@@ -402,16 +402,16 @@ namespace ParkingGame.Waypoints
 		{
 			if (collider.gameObject.layer == vehicleLayer)
 			{
-				collidersCount--;
+				collidersCount = Mathf.Max(collidersCount - 1, 0);
 				if (collidersCount == 0)
 				{
 					IsInFinishZone = false;
 				}
-				if (timer.text == goText)
+				if (timer != null && timer.text == goText)
 				{
 					timer.text = string.Empty;
 				}
-				if (counter.GetText() != goText)
+				if (counter != null && counter.GetText() != goText)
 				{
 					counter.SetFontActive(false);
 				}
@@ -529,6 +529,7 @@ namespace ParkingGame.Waypoints
 						waypointVisualInstance.Visibility = visibility;
 					}
 
+					truckPlacement.SetActive(true);
 					SetVehiclePlacementFrameColor(1f);
 				}
 			}
