@@ -108,9 +108,6 @@ public class EmergencyCheckpoint : Waypoint
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        ActionStarted = null;
-        ActionStopped = null;
-        ActionFinished = null;
         if(infoObjectInstance)
         {
             Destroy(infoObjectInstance);

@@ -342,7 +342,6 @@ namespace ParkingGame.Levels
 					FollowIndicator.Instance.ShowDistanceTimer(warningZoneTimer);
 					break;
 				}
-				DistanceWrongAction();
 				break;
 			case FollowIndicator.DistanceBracket.TooFar:
 				switch (gameFinishType)
