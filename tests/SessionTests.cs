@@ -230,6 +230,11 @@ public class SessionTests : SceneTest
     [Fact]
     public void Job6_DownloadedLevelIsPlayedToItsEnd()
     {
+        string root = CopyResources();
+        LevelData other = Serializer.Deserialize<LevelData>(File.ReadAllBytes(Level01(root)));
+        other.Settings.LevelName = "level02";
+        File.WriteAllBytes(Path.Combine(root, "Levels", "Career", "level02.bytes"), Serializer.Serialize(other));
+        Resources.Root = root;
         StartLevel();
         Drive();
         EngineHost.Run(1);
@@ -241,7 +246,7 @@ public class SessionTests : SceneTest
         Assert.True(game.ElapsedTime > 2);
 
         answers.Clear();
-        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level01.txt ", Download(File.ReadAllBytes(Level01(Resources.Root)), answers));
+        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level02.txt ", Download(Serializer.Serialize(other), answers, "level02"));
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10));
         Assert.Equal(new string[] { null }, answers);
 
@@ -249,10 +254,13 @@ public class SessionTests : SceneTest
         Park();
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, 10));
         Assert.Equal(GameResult.Finished, game.GameResult);
+        game.RestartLevel();
+        Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer, 10));
+        Assert.Equal("level02", game.CurrentLevelSettings.LevelName);
     }
 
-    /// <summary>Downloads level01 from a loopback server that answers with the file; returns the request line.</summary>
-    private string Download(byte[] file, List<string> answers)
+    /// <summary>Downloads a level from a loopback server that answers with the file; returns the request line.</summary>
+    private string Download(byte[] file, List<string> answers, string level = "level01")
     {
         TcpListener server = new TcpListener(IPAddress.Loopback, 0);
         server.Start();
@@ -276,7 +284,7 @@ public class SessionTests : SceneTest
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
         try
         {
-            game.LoadLevelWWW("level01", answers.Add);
+            game.LoadLevelWWW(level, answers.Add);
             Assert.True(EngineHost.RunUntil(() => answers.Count > 0, 10));
         }
         finally

@@ -707,8 +707,10 @@ namespace ParkingGame.Gameplay
 					downloadCallback.Invoke("Serialization error");
 					yield break;
 				}
-				// As after a normal load: fresh state, then the new level's finish monitor and vehicle.
+				// As after a normal load: fresh state, the downloaded level as the main level (so a
+				// restart reloads it), then the new level's finish monitor and vehicle.
 				ResetStateParams();
+				ReloadOnMainLevel();
 				yield return StartCoroutine(Util.WaitForFrames(3));
 				FinishMonitor = FindObjectOfType(typeof(GameFinishMonitor)) as GameFinishMonitor;
 				if (FinishMonitor != null)
