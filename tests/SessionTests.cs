@@ -233,7 +233,8 @@ public class SessionTests : SceneTest
         string root = CopyResources();
         LevelData other = Serializer.Deserialize<LevelData>(File.ReadAllBytes(Level01(root)));
         other.Settings.LevelName = "level02";
-        File.WriteAllBytes(Path.Combine(root, "Levels", "Career", "level02.bytes"), Serializer.Serialize(other));
+        byte[] level02 = Serializer.Serialize(other);
+        File.WriteAllBytes(Path.Combine(root, "Levels", "Career", "level02.bytes"), level02);
         Resources.Root = root;
         StartLevel();
         Drive();
@@ -246,7 +247,7 @@ public class SessionTests : SceneTest
         Assert.True(game.ElapsedTime > 2);
 
         answers.Clear();
-        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level02.txt ", Download(Serializer.Serialize(other), answers, "level02"));
+        Assert.Matches("^GET http://[^/]+/AdManager/Levels/level02.txt ", Download(level02, answers, "level02"));
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.WaitingForPlayer && game.IsLevelLoaded, 10));
         Assert.Equal(new string[] { null }, answers);
 
