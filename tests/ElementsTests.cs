@@ -17,7 +17,7 @@ using CameraType = ParkingGame.Cameras.CameraType;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Level elements and effects (jobs 17 to 26), in the host's scene with the shipped level where they
+/// Level elements and effects, in the host's scene with the shipped level where they
 /// listen to the GameManager.
 /// </summary>
 public class ElementsTests : SceneTest
@@ -105,7 +105,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job17_BinocularsBecomeTheCabinCameraAndTurnByDragWithinLimits()
+    public void BinocularsBecomeTheCabinCameraAndTurnByDragWithinLimits()
     {
         PlayerPrefs.SetInt(SteeringOptionsManager.SteeringSetupPref, (int)SteeringSetupName.Binoculars);
         GameObject prefab = LevelWith("Binoculars/Binoculars", new Dictionary<object, object> { { "maxXAngle", 15f }, { "maxYAngle", 90f }, { "rotationDampening", 1f } });
@@ -146,7 +146,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job18_EmergencyLightsFlashScaledByCameraDistanceWithTheSiren()
+    public void EmergencyLightsFlashScaledByCameraDistanceWithTheSiren()
     {
         StartLevel();
         CarCameras cameras = Camera.main.GetComponent<CarCameras>();
@@ -183,7 +183,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job19_TsunamiTimerReversesTheTimeRulesAndGrowsTheBar()
+    public void TsunamiTimerReversesTheTimeRulesAndGrowsTheBar()
     {
         LevelWith("Obstacles/DownTimer", new Dictionary<object, object> { { "IsTsunami", true } }).AddComponent<DownTimer>();
         TsunamiBar bar = Make<TsunamiBar>();
@@ -227,7 +227,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job20_TheShipSinksOverTheTargetTimeAndFailsTheLevel()
+    public void TheShipSinksOverTheTargetTimeAndFailsTheLevel()
     {
         StartLevel();
         Animator animator = Ship().GetComponentInChildren<Animator>();
@@ -264,7 +264,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job21_FireScalesItsFlamesAndPicksTheSoundBySize()
+    public void FireScalesItsFlamesAndPicksTheSoundBySize()
     {
         Fire fire = Make<Fire>();
         AudioSource audio = fire.gameObject.AddComponent<AudioSource>();
@@ -285,7 +285,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job22_TheVehicleEnteringAHintsTriggerShowsThatHintOnce()
+    public void TheVehicleEnteringAHintsTriggerShowsThatHintOnce()
     {
         StartLevel();
         HintsTrigger trigger = Make<HintsTrigger>();
@@ -306,7 +306,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job23_AnimatorsTakeTheModeAndTheRidersInput()
+    public void AnimatorsTakeTheModeAndTheRidersInput()
     {
         Make<PlayerInput>();
         HumanAnimatorController human = Make<HumanAnimatorController>();
@@ -375,7 +375,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job24_RewindRestoresRecordedAnimatorStatesAndVisitedPoints()
+    public void RewindRestoresRecordedAnimatorStatesAndVisitedPoints()
     {
         StartLevel();
         Animator animator = Make<Animator>();
@@ -398,7 +398,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job25_WheelSwitchesParticleAndSkidmarksByGroundAndPausesOnRewind()
+    public void WheelSwitchesParticleAndSkidmarksByGroundAndPausesOnRewind()
     {
         StartLevel();
         Material sand = new Material(Shader.Find("Diffuse")), asphalt = new Material(Shader.Find("Diffuse"));
@@ -436,7 +436,7 @@ public class ElementsTests : SceneTest
     }
 
     [Fact]
-    public void Job26_LevelLoadAppliesTheLightingOfTheHour()
+    public void LevelLoadAppliesTheLightingOfTheHour()
     {
         DevicePerformanceClass deviceClass = DevicePerformance.Instance.PerformanceClass;
         DevicePerformance.Instance.SetPerformanceClass(DevicePerformanceClass.Fast);

@@ -17,7 +17,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Level data, level order, element parameters and the data stores (jobs 7, 8 and 9).
+/// Level data, level order, element parameters and the data stores.
 /// </summary>
 public class LevelsTests : SceneTest
 {
@@ -46,7 +46,7 @@ public class LevelsTests : SceneTest
 		Resources.Root = root;
 	}
 
-	// Job 7: level lists per mode (steps after them), next level then next mode in the configured
+	// Level lists per mode (steps after them), next level then next mode in the configured
 	// order, and the mode's configured levels without their steps.
 	[Fact]
 	public void LevelOrderWalksLevelsThenModes()
@@ -81,7 +81,7 @@ public class LevelsTests : SceneTest
 		}
 	}
 
-	// Job 7: the player's choice raises its events; a mode change loads the mode's config, whose
+	// The player's choice raises its events; a mode change loads the mode's config, whose
 	// level entry, then mode values, come before the stored scenery and vehicle.
 	[Fact]
 	public void LevelChoiceReadsModeConfigOverrides()
@@ -199,7 +199,7 @@ public class LevelsTests : SceneTest
 		return prefab;
 	}
 
-	// Job 8: every element's saved parameters and pose go through LevelData and Serializer to
+	// Every element's saved parameters and pose go through LevelData and Serializer to
 	// bytes, and the level loader restores them on a fresh instance of the element's prefab.
 	[Fact]
 	public void ElementParametersRoundTripThroughLevelData()
@@ -251,7 +251,7 @@ public class LevelsTests : SceneTest
 		}
 	}
 
-	// Job 9: saved data goes through the prefs agent; an old data file under IOUtils.DataPath is
+	// Saved data goes through the prefs agent; an old data file under IOUtils.DataPath is
 	// moved into prefs on its first read.
 	[Fact]
 	public void DocsDataManagerSavesToPrefsAndMigratesOldFiles()
@@ -278,7 +278,7 @@ public class LevelsTests : SceneTest
 		}
 	}
 
-	// Job 9: the XML and binary resources managers read Resources text assets, and settings
+	// The XML and binary resources managers read Resources text assets, and settings
 	// assets load from Configuration/.
 	[Fact]
 	public void ResourcesManagersAndSettingsAssetsLoad()

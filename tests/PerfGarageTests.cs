@@ -15,7 +15,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Device performance (job 27), garage labels and mission counts (job 28), visual helpers (job 29).
+/// Device performance, garage labels and mission counts, visual helpers.
 /// </summary>
 public class PerfGarageTests : SceneTest
 {

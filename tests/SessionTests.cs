@@ -83,7 +83,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job1_PlayedLevelSavesItsBestAndUnlocksTheNext()
+    public void PlayedLevelSavesItsBestAndUnlocksTheNext()
     {
         string root = CopyResources();
         File.Copy(Level01(root), Path.Combine(root, "Levels", "Career", "level02.bytes"));
@@ -111,7 +111,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job2_TimeOutOffersAContinueThatAddsTimeOrFails()
+    public void TimeOutOffersAContinueThatAddsTimeOrFails()
     {
         StartLevel();
         Drive();
@@ -127,7 +127,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job3_CrashContinueRewindsAndResumesWhileACruelCrashFails()
+    public void CrashContinueRewindsAndResumesWhileACruelCrashFails()
     {
         StartLevel();
         Drive();
@@ -158,7 +158,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job4_StepCarriesTimeAndScoreAndRestartGoesBackToTheMainLevel()
+    public void StepCarriesTimeAndScoreAndRestartGoesBackToTheMainLevel()
     {
         string root = CopyResources();
         LevelData level = Serializer.Deserialize<LevelData>(File.ReadAllBytes(Level01(root)));
@@ -198,7 +198,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job5_PauseBulletTimePenaltiesAndExtraTime()
+    public void PauseBulletTimePenaltiesAndExtraTime()
     {
         StartLevel();
         Drive();
@@ -228,7 +228,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void Job6_DownloadedLevelIsPlayedToItsEnd()
+    public void DownloadedLevelIsPlayedToItsEnd()
     {
         string root = CopyResources();
         LevelData other = Serializer.Deserialize<LevelData>(File.ReadAllBytes(Level01(root)));

@@ -13,7 +13,7 @@ using ValvitixGhost;
 using Xunit;
 
 /// <summary>
-/// Jobs 10 to 16: the level goals in a running level. A test level is level01's settings and vehicle
+/// The level goals in a running level. A test level is level01's settings and vehicle
 /// plus the elements a test adds, written to a copy of the resources; the vehicle is placed and
 /// moved as the engine would (its transform and Rigidbody velocity).
 /// </summary>
