@@ -150,7 +150,7 @@ namespace ParkingGame.Gameplay
         /// The last index found for a level in the list. It is used when the current level name is
         /// not in that list, for example a step level.
         /// </summary>
-        private int tmpIndex;
+        private int lastFoundLevelIndex;
         public string ParentLevelName = "";
 
 		public GameState GameState
@@ -298,7 +298,7 @@ namespace ParkingGame.Gameplay
         /// The arguments are ignored. Any unlock simply reloads the score data and recomputes
         /// NextUnlocked.
         /// </summary>
-        void HandleLevelUnlocked(GameMode arg1, GameDifficulty arg2, VehicleType arg3, int arg4)
+        void HandleLevelUnlocked(GameMode mode, GameDifficulty difficulty, VehicleType vehicleType, int levelIndex)
         {
             ReloadCurrentLevelsData();
         }
@@ -354,20 +354,20 @@ namespace ParkingGame.Gameplay
 
                 // A remote parameter overrides the configured multiplier applied to the level's
                 // target time.
-                float tm = PluginManagerUtil.GetRemoteParameterFloat(RemoteParamName.GAME_CONFIG_TIME_LIMIT_MULTIPLAYER, GameConfigDataManager.Instance.Config.TimeSettings.TimeLimitMultiplier);
+                float timeLimitMultiplier = PluginManagerUtil.GetRemoteParameterFloat(RemoteParamName.GAME_CONFIG_TIME_LIMIT_MULTIPLAYER, GameConfigDataManager.Instance.Config.TimeSettings.TimeLimitMultiplier);
 
 				IsInfiniteTime = CurrentLevelSettings.TargetTime < 0;
 				BestTime = Mathf.Abs(CurrentLevelSettings.TargetTime);
                 // Example: TargetTime 45 with multiplier 1.5 gives BestTime 45 and TimeLimit =
                 // ceil(67.5) = 68. TargetTime -45 gives the same numbers but marks the level as
                 // infinite.
-                TimeLimit = Mathf.Ceil(BestTime * tm);
+                TimeLimit = Mathf.Ceil(BestTime * timeLimitMultiplier);
 
                 // When a DefaultTimeLimit parameter is present, it sets the default values.
                 // TimeLimitDefault is then not rounded up, unlike TimeLimit.
                 if (CurrentLevelSettings.LevelParameters.ContainsKey(LevelSettingsParameters.DefaultTimeLimit))
                 {
-                    TimeLimitDefault = (float)CurrentLevelSettings.LevelParameters[LevelSettingsParameters.DefaultTimeLimit] * tm;
+                    TimeLimitDefault = (float)CurrentLevelSettings.LevelParameters[LevelSettingsParameters.DefaultTimeLimit] * timeLimitMultiplier;
                     BestTimeDefault = (float)CurrentLevelSettings.LevelParameters[LevelSettingsParameters.DefaultTimeLimit];
                 }
                 else
@@ -445,12 +445,12 @@ namespace ParkingGame.Gameplay
                 // instead, so LevelIndex never stays negative.
                 if (LevelIndex < 0)
                 {
-                    LevelIndex = tmpIndex;
+                    LevelIndex = lastFoundLevelIndex;
                     mainLevelIndex = LevelIndex;
                 }
                 else
                 {
-                    tmpIndex = LevelIndex;
+                    lastFoundLevelIndex = LevelIndex;
                     mainLevelIndex = LevelIndex;
                 }
             }
@@ -542,13 +542,13 @@ namespace ParkingGame.Gameplay
                 {
                     if (i % 5 == 0)
                     {
-                        return IAPStoreData.IAPvehicleTypesOrder[(int)(i/5)];
+                        return IAPStoreData.IAPvehicleTypesOrder[i / 5];
                     }
                     else
                     {
                         int k = i % 5;
                         i = i - k;
-                        return IAPStoreData.IAPvehicleTypesOrder[(int)(i / 5)];
+                        return IAPStoreData.IAPvehicleTypesOrder[i / 5];
                     }
                 }
             }
@@ -887,9 +887,9 @@ namespace ParkingGame.Gameplay
             }
         }
 
-        private void HandleMenuClosed(MenuWindow obj)
+        private void HandleMenuClosed(MenuWindow window)
         {
-            if (obj.name == "Help")
+            if (window.name == "Help")
             {
                 MenuManager.Instance.MenuClosed -= HandleMenuClosed;
                 PauseLevel(false);
