@@ -232,16 +232,16 @@ public class EmergencyCheckpoint : Waypoint
     {
         if(infoObj != null)
         {
-            infoObjectInstance = (GameObject)Instantiate(infoObj);
+            infoObjectInstance = Instantiate(infoObj);
             float zSize = 5.0f;
             if (waypointVisualInstance != null)
             {
                 zSize = waypointVisualInstance.Size.z;
             }
-            var infoText = infoObjectInstance.transform.GetChild(0).GetComponent<exSpriteFont>();
-            if (infoText != null)
+            var infoFont = infoObjectInstance.transform.GetChild(0).GetComponent<exSpriteFont>();
+            if (infoFont != null)
             {
-                infoText.text = this.infoText;
+                infoFont.text = infoText;
             }
             TranslatePosition translatePosition = infoObjectInstance.AddComponent<TranslatePosition>();
             translatePosition.guiCam = Camera.main;

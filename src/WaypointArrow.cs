@@ -240,7 +240,7 @@ public class WaypointArrow : MonoBehaviour
 		else
 		{
 			// Create new arrow
-			GameObject obj = Instantiate(gameplayArrowPrefab, Vector3.zero, Quaternion.identity, transform) as GameObject;
+			GameObject obj = Instantiate(gameplayArrowPrefab, Vector3.zero, Quaternion.identity, transform);
 
 			at = new ArrowTarget();
 			at.modelTransform = obj.transform;

@@ -215,14 +215,14 @@ namespace ParkingGame.Levels
 				followedVehicle.PlaybackEnded += HandlePlaybackEnded;
 				// Reuses an existing radar component or adds one, then marks the car as a target
 				// that always shows on the radar and tracks its position.
-				MRObjectDetectedOnRadar mRObjectDetectedOnRadar = followedVehicle.GetComponent<MRObjectDetectedOnRadar>();
-				if (mRObjectDetectedOnRadar == null)
+				MRObjectDetectedOnRadar radarMarker = followedVehicle.GetComponent<MRObjectDetectedOnRadar>();
+				if (radarMarker == null)
 				{
-					mRObjectDetectedOnRadar = followedVehicle.gameObject.AddComponent<MRObjectDetectedOnRadar>();
+					radarMarker = followedVehicle.gameObject.AddComponent<MRObjectDetectedOnRadar>();
 				}
-				mRObjectDetectedOnRadar.objectType = Radar3DObjectType.TARGET;
-				mRObjectDetectedOnRadar.alwaysShowOnRadar = true;
-				mRObjectDetectedOnRadar.updateRadarPosition = true;
+				radarMarker.objectType = Radar3DObjectType.TARGET;
+				radarMarker.alwaysShowOnRadar = true;
+				radarMarker.updateRadarPosition = true;
 			}
 			else
 			{
@@ -261,10 +261,10 @@ namespace ParkingGame.Levels
 			// Maps the warning distances onto the bar's 0 to 1 range. With the defaults 5, 10, 20
 			// and 30 this gives (10 - 5) / 25 = 0.2 and (20 - 5) / 25 = 0.6. maxDistance must
 			// differ from minDistance, since both ratios divide by their difference.
-			float changeValue = (minDistanceWarning - minDistance) / (maxDistance - minDistance);
-			float changeValue2 = (maxDistanceWarning - minDistance) / (maxDistance - minDistance);
-			FollowIndicator.Instance.barProgress.colorZones[0].changeValue = changeValue;
-			FollowIndicator.Instance.barProgress.colorZones[1].changeValue = changeValue2;
+			float minWarningChangeValue = (minDistanceWarning - minDistance) / (maxDistance - minDistance);
+			float maxWarningChangeValue = (maxDistanceWarning - minDistance) / (maxDistance - minDistance);
+			FollowIndicator.Instance.barProgress.colorZones[0].changeValue = minWarningChangeValue;
+			FollowIndicator.Instance.barProgress.colorZones[1].changeValue = maxWarningChangeValue;
 			FollowIndicator.Instance.barProgress.InitColorZones();
 			// Both indicator offsets lift the marker above the car's origin by the height of its
 			// combined bounds.

@@ -172,23 +172,21 @@ namespace ParkingGame.Levels
             return null;
         }
 
-        public LevelElement LoadLevelElement(string type, GameDifficulty gameMode, VehicleType vehicleType)
+        public LevelElement LoadLevelElement(string elementPath, GameDifficulty gameDifficulty, VehicleType vehicleType)
         {
             // This element has a default TransformValue and no parameters, so the performance
             // filter never skips it.
             LevelElementSerializable element = new LevelElementSerializable();
             element.TransformValue = new TransformValue();
-            LevelElement loadedELement = LoadLevelElement(element, type, vehicleType);
-
-            return loadedELement;
+            return LoadLevelElement(element, elementPath, vehicleType);
         }
 
         private LevelElement CreateElementInstance(string elementPath)
         {
-            UnityEngine.Object obj = Resources.Load(elementsResourcePath + elementPath);
-            if(obj != null)
+            UnityEngine.Object prefab = Resources.Load(elementsResourcePath + elementPath);
+            if(prefab != null)
             {
-                return (obj as GameObject).GetComponent<LevelElement>();
+                return (prefab as GameObject).GetComponent<LevelElement>();
             }
             Debug.LogWarning("Element not found at " + elementPath);
             return null;
@@ -242,11 +240,11 @@ namespace ParkingGame.Levels
             return carFolder + vehicleType.ToString() + "/" + gameDifficulty.ToString() + "/" + "Car";
         }
 
-        public bool IsCarPath(string elementID)
+        public bool IsCarPath(string elementPath)
         {
             // This matches any path ending in "/Car", such as "Props/Car". It does not match a
             // bare "Car" or "Cars".
-            return elementID.EndsWith(vehiclePlacementID);
+            return elementPath.EndsWith(vehiclePlacementID);
         }
 
 

@@ -133,7 +133,7 @@ namespace ParkingGame.Levels
 			RequiredPrecision = 0.7f;
 			if (GameManager.Instance.LevelIndex < 10)
 			{
-				RequiredPrecision -= (1f - (float)GameManager.Instance.LevelIndex / 10f) * 0.1f;
+				RequiredPrecision -= (1f - GameManager.Instance.LevelIndex / 10f) * 0.1f;
 			}
 		}
 
@@ -228,21 +228,21 @@ namespace ParkingGame.Levels
 
 		private float[] CalculateAngles(GameObject truckPlacement, GameObject[] trailerPlacement)
 		{
-			float[] array = new float[2];
+			float[] result = new float[2];
 			if (GameManager.Instance.Vehicle != null)
 			{
-				array[0] = Vector3.Angle(GameManager.Instance.Vehicle.transform.forward, truckPlacement.transform.forward);
+				result[0] = Vector3.Angle(GameManager.Instance.Vehicle.transform.forward, truckPlacement.transform.forward);
 			}
 			if (GameManager.Instance.Trailers != null)
 			{
-				float num = 0f;
+				float combinedTrailersAngle = 0f;
 				for (int i = 0; i < GameManager.Instance.Trailers.Length; i++)
 				{
-					num += Vector3.Angle(GameManager.Instance.Trailers[i].transform.forward, trailerPlacement[i].transform.forward);
+					combinedTrailersAngle += Vector3.Angle(GameManager.Instance.Trailers[i].transform.forward, trailerPlacement[i].transform.forward);
 				}
-				array[1] = num / (float)GameManager.Instance.Trailers.Length;
+				result[1] = combinedTrailersAngle / GameManager.Instance.Trailers.Length;
 			}
-			return array;
+			return result;
 		}
 
 		public float[] CalculateDistances()
@@ -281,29 +281,29 @@ namespace ParkingGame.Levels
 		/// </summary>
 		private float[] CalculateDistances(GameObject truckPlacement, GameObject[] trailerPlacement)
 		{
-			float[] array = new float[2];
-			Vector3 position = GameManager.Instance.Vehicle.transform.position;
-			position.y = 0f;
-			Vector3 position2 = truckPlacement.transform.position;
-			position2.y = 0f;
+			float[] result = new float[2];
+			Vector3 vehiclePos = GameManager.Instance.Vehicle.transform.position;
+			vehiclePos.y = 0f;
+			Vector3 truckPlacementPos = truckPlacement.transform.position;
+			truckPlacementPos.y = 0f;
 			if (GameManager.Instance.Vehicle != null)
 			{
-				array[0] = Vector3.Distance(position, position2);
+				result[0] = Vector3.Distance(vehiclePos, truckPlacementPos);
 			}
 			if (GameManager.Instance.Trailers != null)
 			{
-				float num = 0f;
+				float combinedTrailersDistance = 0f;
 				for (int i = 0; i < GameManager.Instance.Trailers.Length; i++)
 				{
-					Vector3 position3 = GameManager.Instance.Trailers[i].transform.position;
-					Vector3 position4 = trailerPlacement[i].transform.position;
-					position3.y = 0f;
-					position4.y = 0f;
-					num += Vector3.Distance(position3, position4);
+					Vector3 trailerPos = GameManager.Instance.Trailers[i].transform.position;
+					Vector3 trailerPlacementPos = trailerPlacement[i].transform.position;
+					trailerPos.y = 0f;
+					trailerPlacementPos.y = 0f;
+					combinedTrailersDistance += Vector3.Distance(trailerPos, trailerPlacementPos);
 				}
-				array[1] = num / (float)GameManager.Instance.Trailers.Length;
+				result[1] = combinedTrailersDistance / GameManager.Instance.Trailers.Length;
 			}
-			return array;
+			return result;
 		}
 
 		/// <summary>

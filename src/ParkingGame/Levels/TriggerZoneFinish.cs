@@ -131,7 +131,7 @@ namespace ParkingGame.Levels
         }
 
         // Handle waypoint visited event
-        private void HandleWaypointVisited(Waypoint waypoint, bool result)
+        private void HandleWaypointVisited(Waypoint waypoint, bool isVisited)
         {
             if (WaypointManager.Instance.VisitedAll && trigger != null)
             {

@@ -95,10 +95,10 @@ namespace ParkingGame.Waypoints
 		#endregion
 
 		/// <summary>
-		/// Copy of checkpointTime taken in Start; SetTextBasedOnTime splits it into thirds to pick
+		/// Copy of checkpointTime taken in Start; GetTextBasedOnTime splits it into thirds to pick
 		/// the digit.
 		/// </summary>
-		private float tmpCheckpoint;
+		private float checkpointTimeAtStart;
 
 		public bool IsInFinishZone { get; private set; }
 
@@ -125,7 +125,7 @@ namespace ParkingGame.Waypoints
 
 			animationPlayer = GetComponent<OnObjectAnimationPlayer>();
 			checkpointTimeLeft = checkpointTime;
-			tmpCheckpoint = checkpointTime;
+			checkpointTimeAtStart = checkpointTime;
 
 			// With the vehicle already loaded, the frame, placement and text are set up at once.
 			if (GameManager.Instance.Vehicle != null)
@@ -218,9 +218,9 @@ namespace ParkingGame.Waypoints
 
 					if (CheckPointCounter.instance != null && timer != null)
 					{
-						// With tmpCheckpoint 10, 6 seconds left is below 6.67 and at least 3.33,
+						// With checkpointTimeAtStart 10, 6 seconds left is below 6.67 and at least 3.33,
 						// so the digit is "2".
-						string nextTxt = SetTextBasedOnTime(tmpCheckpoint);
+						string nextTxt = GetTextBasedOnTime(checkpointTimeAtStart);
 						timer.text = string.Empty;
 						// Text and colour are pushed to the counter only when the digit changes,
 						// so SetMessage for GO! is not restarted every frame.
@@ -317,22 +317,22 @@ namespace ParkingGame.Waypoints
 		}
 
 		/// <summary>
-		/// Maps the time left to a countdown label by thirds of x. For x = 9: 6 or more gives "3",
+		/// Maps the time left to a countdown label by thirds of totalTime. For totalTime = 9: 6 or more gives "3",
 		/// 3 up to 6 gives "2", below 3 gives "1", and 0 or less gives "GO!".
 		/// </summary>
-		public string SetTextBasedOnTime(float x)
+		public string GetTextBasedOnTime(float totalTime)
 		{
 			if (checkpointTimeLeft > 0f)
 			{
-				if (checkpointTimeLeft >= ((2f * x) / 3))
+				if (checkpointTimeLeft >= ((2f * totalTime) / 3))
 				{
 					return "3";
 				}
-				else if (checkpointTimeLeft < ((2f * x) / 3) && checkpointTimeLeft >= (x / 3))
+				else if (checkpointTimeLeft < ((2f * totalTime) / 3) && checkpointTimeLeft >= (totalTime / 3))
 				{
 					return "2";
 				}
-				else if (checkpointTimeLeft < (x / 3))
+				else if (checkpointTimeLeft < (totalTime / 3))
 				{
 					return "1";
 				}
@@ -619,7 +619,7 @@ namespace ParkingGame.Waypoints
 			{
 				GameObject prefab = Resources.Load(waypointVisualPath) as GameObject;
 
-				prefab = (GameObject)Instantiate(prefab);
+				prefab = Instantiate(prefab);
 				waypointVisualInstance = prefab.GetComponent<WaypointVisual>();
 
 				// The checkpoint's collider must be a BoxCollider, or this cast throws.
@@ -686,29 +686,29 @@ namespace ParkingGame.Waypoints
 
 		private float[] CalculateAngles(GameObject truckPlacement, GameObject[] trailerPlacement)
 		{
-			float truckDistance = 0f;
-			float trailerDistance = 0f;
+			float truckAngle = 0f;
+			float trailerAngle = 0f;
 
 			if (GameManager.Instance.Vehicle != null)
 			{
-				truckDistance = Vector3.Angle(GameManager.Instance.Vehicle.transform.forward, truckPlacement.transform.forward);
+				truckAngle = Vector3.Angle(GameManager.Instance.Vehicle.transform.forward, truckPlacement.transform.forward);
 			}
 
 			if (GameManager.Instance.Trailers != null)
 			{
-				float combinedTrailersDistance = 0f;
+				float combinedTrailersAngle = 0f;
 
 				for (int i = 0; i < GameManager.Instance.Trailers.Length; i++)
 				{
 					// Trailer i is matched to outline i, so trailerOutlines needs at least as many
 					// entries as there are trailers.
-					combinedTrailersDistance += Vector3.Angle(GameManager.Instance.Trailers[i].transform.forward, trailerPlacement[i].transform.forward);
+					combinedTrailersAngle += Vector3.Angle(GameManager.Instance.Trailers[i].transform.forward, trailerPlacement[i].transform.forward);
 				}
 
-				trailerDistance = combinedTrailersDistance / GameManager.Instance.Trailers.Length;
+				trailerAngle = combinedTrailersAngle / GameManager.Instance.Trailers.Length;
 			}
 
-			return new float[] { truckDistance, trailerDistance };
+			return new float[] { truckAngle, trailerAngle };
 		}
 
 
