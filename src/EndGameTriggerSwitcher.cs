@@ -41,7 +41,7 @@ public class EndGameTriggerSwitcher : NestedLevelElement
     /// <summary>
     /// Reference to the colliders movement helper script.
     /// </summary>
-    private ColliderMovementHelper cMH;
+    private ColliderMovementHelper colliderMovementHelper;
 
     // Use this for initialization
 	void Start ()
@@ -49,7 +49,7 @@ public class EndGameTriggerSwitcher : NestedLevelElement
         myEndGameTrigger = GetComponent<EndGameTrigger>();
 
         myCollider = GetComponent<Collider>();
-        cMH = GetComponent<ColliderMovementHelper>();
+        colliderMovementHelper = GetComponent<ColliderMovementHelper>();
 
         myEndGameTrigger.waitTimeBeforeGameEnd = changeTriggerTimeTo;
 
@@ -60,11 +60,11 @@ public class EndGameTriggerSwitcher : NestedLevelElement
 
         if (steeringToTrigger == SteeringSetupName.Native)
         {
-            cMH.gizmoColorBase = Color.blue;
+            colliderMovementHelper.gizmoColorBase = Color.blue;
         }
         else if (steeringToTrigger == SteeringSetupName.Boat)
         {
-            cMH.gizmoColorBase = Color.green;
+            colliderMovementHelper.gizmoColorBase = Color.green;
         }
 	}
 

@@ -107,9 +107,9 @@ public class MissionCountForSpecifiedVehicle : MonoBehaviour
         // The same position is read from both the sorted key list and allConfigs.
         for (int i = VehicleIndex * 5; i <= VehicleIndex * 5 + 4; i++)
         {
-            int num;
+            int levelNumber;
             // Only keys that are a number once "level" is removed count toward the total.
-            if (int.TryParse((ListManager.levelsWithousSubs[i].Key).ToString().Replace("level", string.Empty), out num))
+            if (int.TryParse(ListManager.levelsWithousSubs[i].Key.Replace("level", string.Empty), out levelNumber))
             {
                 totalLevels++;
                 // A mission counts as passed only if it is unlocked and has at least one star.
@@ -133,17 +133,17 @@ public class MissionCountForSpecifiedVehicle : MonoBehaviour
         spriteText.Commit();
     }
 
-    private void HandleGameDifficultyChanged(GameDifficulty obj)
+    private void HandleGameDifficultyChanged(GameDifficulty difficulty)
     {
         Refresh();
     }
 
-    private void HandleGameModeChanged(GameMode obj)
+    private void HandleGameModeChanged(GameMode mode)
     {
         Refresh();
     }
 
-    private void HandleInAppPurchuaseSuccess(string obj)
+    private void HandleInAppPurchuaseSuccess(string productId)
     {
         Refresh();
     }

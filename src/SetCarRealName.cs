@@ -14,12 +14,12 @@ public class SetCarRealName : MonoBehaviour {
 		
 		if (label != null) {
 			// Assign names based on the alias dictionary in SetGarageVehicleName
-			string name;
-			// With no alias, name stays null and the enum member name is shown.
-			SetGarageVehicleName.aliases.TryGetValue(vehicle, out name);
+			string alias;
+			// With no alias, alias stays null and the enum member name is shown.
+			SetGarageVehicleName.aliases.TryGetValue(vehicle, out alias);
 			
-			if (name != null) {
-				label.Text = name;
+			if (alias != null) {
+				label.Text = alias;
 			} else {
 				label.Text = vehicle.ToString();
 			}

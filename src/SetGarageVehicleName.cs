@@ -95,17 +95,17 @@ public class SetGarageVehicleName : MonoBehaviour
 		}
 	}
 
-	private void HandleCurrentGarageVehicleTypeChanged(VehicleType obj)
+	private void HandleCurrentGarageVehicleTypeChanged(VehicleType vehicleType)
 	{
 		string value;
 		// A type without an alias shows its enum member name instead.
-		if (aliases.TryGetValue(obj, out value))
+		if (aliases.TryGetValue(vehicleType, out value))
 		{
 			label.Text = value;
 		}
 		else
 		{
-			label.Text = obj.ToString();
+			label.Text = vehicleType.ToString();
 		}
 	}
 

@@ -26,7 +26,7 @@ public class SetLevelName : MonoBehaviour
 	private void OnDestroy()
 	{
 		// Skips unsubscribing when the GameManager is already destroyed.
-		if ((bool)GameManager.Instance)
+		if (GameManager.Instance)
 		{
 			GameManager.Instance.VehicleLoaded -= HandleLevelLoaded;
 		}

@@ -6,8 +6,8 @@ public class SmoothInput : StateMachineBehaviour {
 
     public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        float Steer = animator.GetFloat("Steer");
-        float Throttle = animator.GetFloat("Throttle");
+        float steer = animator.GetFloat("Steer");
+        float throttle = animator.GetFloat("Throttle");
 
         float steerInput = animator.GetFloat("steerInput");
 
@@ -16,13 +16,13 @@ public class SmoothInput : StateMachineBehaviour {
         float smoothValueSteer = useDeltaTime ? Time.deltaTime * speed : speed;
         float smoothValueThrottle = useDeltaTime ? Time.deltaTime * speed : speed;
 
-        float result1 = GetValue(Steer, steerInput, smoothValueSteer);
-        float result2 = GetValue(Throttle, throttleInput, smoothValueThrottle);
+        float newSteer = GetValue(steer, steerInput, smoothValueSteer);
+        float newThrottle = GetValue(throttle, throttleInput, smoothValueThrottle);
 
  
 
-        animator.SetFloat("Steer", result1);
-        animator.SetFloat("Throttle", result2);
+        animator.SetFloat("Steer", newSteer);
+        animator.SetFloat("Throttle", newThrottle);
         
     }
 

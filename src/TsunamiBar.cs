@@ -70,7 +70,7 @@ public class TsunamiBar : MonoBehaviour {
         float timePercent = GameManager.Instance.TimeLeft/ GameManager.Instance.TimeLimit;
         // The scream threshold starts one step of 1/amoutOfScreamsPerLevel below full and drops
         // one step per scream.
-        float screamsTimer = 1f/amoutOfScreamsPerLevel;
+        float screamThreshold = 1f/amoutOfScreamsPerLevel;
         while(GameManager.Instance.GameState != GameState.EndGameAnimation){
             timePercent = GameManager.Instance.TimeLeft/ GameManager.Instance.TimeLimit;
             // The width is the used share: 30 of 120 seconds left gives 0.25 remaining and an x
@@ -80,8 +80,8 @@ public class TsunamiBar : MonoBehaviour {
             // With amoutOfScreamsPerLevel 4, the threshold starts at 0.25. Once less than a
             // quarter of the time is left, a scream is tried and the threshold falls to 0. The
             // threshold drops even when PlayScream skips.
-            if(screamsTimer > timePercent){
-                screamsTimer -= 1f/amoutOfScreamsPerLevel;
+            if(screamThreshold > timePercent){
+                screamThreshold -= 1f/amoutOfScreamsPerLevel;
                 PlayScream();
             }
             yield return new WaitForEndOfFrame ();

@@ -60,10 +60,10 @@ public class WaveTrail : MonoBehaviour {
 			lastSection = currentSection;
 			currentSection = sections[i];
 			
-			float time = 0.0f;
+			float age = 0.0f;
 			
 			if(i != sections.Count - 1) {
-				time = Mathf.Clamp01((Time.time - currentSection.time) / this.time);
+				age = Mathf.Clamp01((Time.time - currentSection.time) / time);
 			}
 
 			Vector3 upDir = currentSection.upDir;
@@ -71,10 +71,10 @@ public class WaveTrail : MonoBehaviour {
 			
 			vertices[i * 2 + 0] = worldToLocalMatrix.MultiplyPoint(currentSection.point - upDir * width / 2);
             vertices[i * 2 + 1] = worldToLocalMatrix.MultiplyPoint(currentSection.point + upDir * width / 2);
-			uvs[i * 2 + 0] = new Vector2(time, 0.0f);
-			uvs[i * 2 + 1] = new Vector2(time, 1.0f);
+			uvs[i * 2 + 0] = new Vector2(age, 0.0f);
+			uvs[i * 2 + 1] = new Vector2(age, 1.0f);
 			
-			Color col = Color.Lerp(startColor, endColor, time);
+			Color col = Color.Lerp(startColor, endColor, age);
 			colors[i * 2 + 0] = col;
 			colors[i * 2 + 1] = col;
 		}

@@ -164,11 +164,11 @@ namespace AndroidTools
             {
                 if (Performance.DevicePerformance.Instance.ClassSlowerEqual(Performance.DevicePerformanceClass.Slow))
                 {
-                    currentQuality = 0;
+                    currentQuality = (int)Performance.DevicePerformanceClass.Slow;
                 }
                 else
                 {
-                    currentQuality = 4;
+                    currentQuality = (int)Performance.DevicePerformanceClass.Fast;
                 }
 
                 PlayerPrefs.SetInt(QualitySelected, currentQuality);

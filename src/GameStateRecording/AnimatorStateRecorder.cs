@@ -15,7 +15,7 @@ namespace GameStateRecording
 		{
 			get
 			{
-				return animatorState as IObjectState;
+				return animatorState;
 			}
 		}
 		

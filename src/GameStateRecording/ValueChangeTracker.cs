@@ -43,11 +43,11 @@ public class ValueChangeTracker<T>
 	/// </summary>
 	public void RemoveToTime(float time)
 	{
-		int count = times.FindIndex(t => t > time);
-		if (count >= 0)
+		int firstLater = times.FindIndex(t => t > time);
+		if (firstLater >= 0)
 		{
-			times.RemoveRange(count, times.Count - count);
-			values.RemoveRange(count, values.Count - count);
+			times.RemoveRange(firstLater, times.Count - firstLater);
+			values.RemoveRange(firstLater, values.Count - firstLater);
 		}
 	}
 }
