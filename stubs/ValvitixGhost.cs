@@ -66,7 +66,7 @@ namespace ValvitixGhost
             {
                 Destroy(ghostCar.gameObject);
             }
-            ghostCar = ((GameObject)Instantiate(carPrefab)).AddComponent<GhostPlayer>();
+            ghostCar = Instantiate(carPrefab).AddComponent<GhostPlayer>();
             ghostCar.Load(path);
             if (GhostLoaded != null)
             {
