@@ -99,7 +99,7 @@ public class ElementsTests : SceneTest
         return prefab;
     }
 
-    private static float Time(Animator animator)
+    private static float NormalizedTime(Animator animator)
     {
         return animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
     }
@@ -232,12 +232,12 @@ public class ElementsTests : SceneTest
         StartLevel();
         Animator animator = Ship().GetComponentInChildren<Animator>();
         EngineHost.Run(1);
-        Assert.Equal(0f, Time(animator));
+        Assert.Equal(0f, NormalizedTime(animator));
 
         Drive();
         float target = game.CurrentLevelSettings.TargetTime;
         EngineHost.Run(target / 2, 0.1f);
-        Assert.Equal(0.5f, Time(animator), 0.03f);
+        Assert.Equal(0.5f, NormalizedTime(animator), 0.03f);
         Assert.True(EngineHost.RunUntil(() => game.GameState == GameState.EndGameScreen, target / 2 + 3, 0.1f));
         EngineHost.Run(3);
         Assert.Equal((GameState.EndGameScreen, GameResult.Failed), (game.GameState, game.GameResult));
@@ -255,12 +255,12 @@ public class ElementsTests : SceneTest
 
         game.CurrentLevelSettings.IsStep = true;
         Animator step = Ship().GetComponentInChildren<Animator>();
-        Assert.Equal(0.25f, Time(step), 0.03f);
+        Assert.Equal(0.25f, NormalizedTime(step), 0.03f);
         Object.Destroy(step.transform.parent.gameObject);
         EngineHost.Step();
 
         game.CurrentLevelSettings.IsStep = false;
-        Assert.Equal(0f, Time(Ship().GetComponentInChildren<Animator>()));
+        Assert.Equal(0f, NormalizedTime(Ship().GetComponentInChildren<Animator>()));
     }
 
     [Fact]
@@ -386,7 +386,7 @@ public class ElementsTests : SceneTest
         Drive();
 
         EngineHost.Run(1);
-        float waveTime = Time(animator);
+        float waveTime = NormalizedTime(animator);
         point.IsVisited = true;
         EngineHost.Run(1);
         GameStateRecorder.Instance.StartCoroutine(GameStateRecorder.Instance.Rewind(1));
@@ -394,7 +394,7 @@ public class ElementsTests : SceneTest
         EngineHost.Step();
 
         Assert.False(point.IsVisited);
-        Assert.Equal(waveTime, Time(animator), 0.03f);
+        Assert.Equal(waveTime, NormalizedTime(animator), 0.03f);
     }
 
     [Fact]
