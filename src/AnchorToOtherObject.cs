@@ -19,10 +19,10 @@ public class AnchorToOtherObject : MonoBehaviour
 		{
 			if (anchorTransform == null)
 			{
-				GameObject gameObject = GameObject.FindWithTag(anchorTag);
-				if (gameObject != null)
+				GameObject anchorObject = GameObject.FindWithTag(anchorTag);
+				if (anchorObject != null)
 				{
-					anchorTransform = gameObject.transform;
+					anchorTransform = anchorObject.transform;
 				}
 			}
 			return anchorTransform;
