@@ -317,8 +317,8 @@ namespace ParkingGame.Waypoints
 		}
 
 		/// <summary>
-		/// Maps the time left to a countdown label by thirds of totalTime. For totalTime = 9: 6 or more gives "3",
-		/// 3 up to 6 gives "2", below 3 gives "1", and 0 or less gives "GO!".
+		/// Maps the time left to a countdown label by thirds of totalTime. For totalTime = 9: 6 or
+		/// more gives "3", 3 up to 6 gives "2", below 3 gives "1", and 0 or less gives "GO!".
 		/// </summary>
 		public string GetTextBasedOnTime(float totalTime)
 		{
