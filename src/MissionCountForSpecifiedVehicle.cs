@@ -143,7 +143,7 @@ public class MissionCountForSpecifiedVehicle : MonoBehaviour
         Refresh();
     }
 
-    private void HandleInAppPurchuaseSuccess(string productId)
+    private void HandleInAppPurchuaseSuccess(string obj)
     {
         Refresh();
     }
